@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace SybeFen
+{
+    public partial class CloudService : Form
+    {
+    }
+}

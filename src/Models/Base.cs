@@ -1,0 +1,10 @@
+namespace SybeFen.Models
+{
+    /// <summary>
+    /// Common base type for the models.
+    /// </summary>
+    public class Base
+    {
+        public Base() { }
+    }
+}
