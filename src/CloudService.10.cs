@@ -8,9 +8,7 @@ using FluentFTP;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using SybeFen.Functions.Extensions;
 using SybeFen.Functions.SQLite;
-using SybeFen.Functions.UI;
 using SybeFen.Models;
 using SybeFen.Models.Dtos;
 using System.IO;
@@ -345,7 +343,7 @@ END AS AnyDeletedFileExists;";
 		/// <param name="backPaths"></param>
 		/// <param name="listType">True is normalFile</param>
 		/// <returns></returns>
-		private List<DownloadData> IsFilesOrFolders(ListView.SelectedListViewItemCollection listItems, bool backPaths, bool listType)
+		private List<DownloadData> IsFilesOrFolders(ListView.SelectedListViewItemCollection listItems, bool backPaths, bool listType = true)
 		{
 			var collBackupTrasher = new List<DownloadData>();
 			

@@ -107,7 +107,7 @@ namespace SybeFen
                     _refreshControl = true;
                     // This log call is fire-and-forget. It is not awaited, so a failure there does
                     // not stop this method.
-                    _ = Client.SetLog(Enums.LogType.Delete, $"{deleteCount} Adet Data Silindi!");
+                    Client.SetLog(Enums.LogType.Delete, $"{deleteCount} Adet Data Silindi!");
                 }
 
                 _isBackupWork = false;
@@ -135,48 +135,14 @@ namespace SybeFen
 
                     Task task = Task.Run(async () =>
                     {
-                        foreach (var item in items)
-                        {
-                            // Skip applies only to single files that already exist at their
-                            // LocalPath. Directories are always passed on, and the exists-mode is
-                            // not forwarded to DownloadDirectory.
-                            if (
-                             item.Type == Enums.DownloadItemType.File &&
-                             ftpLocalExists == FtpLocalExists.Skip &&
-                             File.Exists(item.LocalPath)
-                                ) continue;
-
-                            // The timestamp folder is built again for every item at minute
-                            // precision. Items handled in different minutes can land in different
-                            // folders.
-                            string downloadTo = Path.Combine(_defaultDownloadPath, DateTime.Now.ToString("dd.MM.yyyy__HH-mm"));
-                            // The ':' is turned into a separator so an absolute path can nest
-                            // under the download folder. For example "C:\Docs" becomes "C\Docs",
-                            // and the drive letter becomes a folder name.
-                            if (item.Type == Enums.DownloadItemType.File)
-                                downloadTo = Path.Combine(downloadTo, item.RemoteDirectory.Replace(':', Path.DirectorySeparatorChar));
-                            else if (item.Type == Enums.DownloadItemType.Directory)
-                                downloadTo = Path.Combine(downloadTo, item.LocalPath.Replace(':', Path.DirectorySeparatorChar));
-
-                            // The download result is thrown away, so fCount counts every item
-                            // tried, failed ones included. Only skipped files are left out of it.
-                            _ = await (item.Type switch
-                            {
-                                Enums.DownloadItemType.File => FtpConnection.DownloadFile(item, downloadTo,
-                                    ftpLocalExists, token),
-                                Enums.DownloadItemType.Directory => FtpConnection.DownloadDirectory(item,
-                                    downloadTo),
-                                _ => Task.FromResult(false)
-                            });
-                            fCount++;
-                        }
+                        fCount = await DownloadFilesFromFtp(items, ftpLocalExists, token);
                     }, token);
 
                     // There is a single task here, so this just awaits the background loop. A
                     // cancelled token surfaces as an exception and is caught below.
                     await Task.WhenAll(task);
 
-                    if (fCount != 0) _ = Client.SetLog(Enums.LogType.Download, $"{fCount} Adet Dosya Kaydedildi!");
+                    if (fCount != 0) Client.SetLog(Enums.LogType.Download, $"{fCount} Adet Dosya Kaydedildi!");
 
 
 

@@ -15,8 +15,6 @@ using SybeFen.Functions.Ftp;
 using SybeFen.Functions.SQLite;
 using SybeFen.Models.Dtos;
 using SybeFen.Models.Local;
-using SybeFen.Models.ViewModels;
-using FtpProgress = SybeFen.Models.ViewModels.FtpProgress;
 using System.Threading;
 using System.Net.NetworkInformation;
 using System.Net.Http;
@@ -318,7 +316,7 @@ namespace SybeFen
 
             var currentDate = DateTime.Now;
             
-            string vsQuery = $"SELECT Id, RemotePath AS DeletePath, {(int)DeleteDataType.VersionFileData} AS DeleteDataType FROM {nameof(VersionedFileData)} WHERE IsDeleted=1";
+            string vsQuery = $"SELECT Id, RemotePath AS DeletePath, {(int)DeleteDataType.VersionFile} AS DeleteDataType FROM {nameof(VersionedFileData)} WHERE IsDeleted=1";
             List<DeleteData> vsFiles = _localSql.ExecuteQueryAndFetchDataAnyType<DeleteData>(vsQuery);
             delFiles.AddRange(vsFiles);
             
@@ -382,7 +380,7 @@ namespace SybeFen
                             WHERE 
                                 b.UstId != b.Id
                         )
-                        SELECT Id, '/{{backup.Id}}' || BackedupPath AS DeletePath, {{(int)DeleteDataType.Backup}} AS DeleteDataType
+                        SELECT Id, '/{{backup.Id}}' || BackedupPath AS DeletePath, {{(int)DeleteDataType.Folder}} AS DeleteDataType
                         FROM FolderTree
                         WHERE IsDeleted = 1 
                           AND ((CompletelyRemoved = 1 AND CompletelyRemovedDate < '{{currentDate:yyyy-MM-dd HH:mm:ss}}') {{deletionQuery}}) ORDER BY Id DESC

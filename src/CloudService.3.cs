@@ -11,12 +11,9 @@ using Serilog.Extensions.Logging;
 using Serilog;
 using Microsoft.Extensions.Logging;
 using FluentFTP;
-using static SybeFen.Functions.BackupDataFunc;
-using static SybeFen.Functions.Directorys;
-using static SybeFen.Functions.Enums;
+using SybeFen.Functions.Enums;
 using static SybeFen.Functions.FtpHelper;
 using static SybeFen.Functions.Helper;
-using static SybeFen.Functions.Services;
 using static SybeFen.Functions.Ftp.FtpConfig;
 using SybeFen.Models;
 using SybeFen.Functions;
@@ -67,7 +64,7 @@ namespace SybeFen
 
                         using (AsyncFtpClient conn = new AsyncFtpClient())
                         {
-                            ConfigureConnection(conn);
+                            conn.ConfigureConnection();
                             await conn.Connect(token);
 
                             _checkedFolder = $"{result.Name} Yedekleniyor...";
@@ -259,7 +256,7 @@ namespace SybeFen
                         {
                             using (AsyncFtpClient conn = new AsyncFtpClient())
                             {
-                                ConfigureConnection(conn);
+                                conn.ConfigureConnection();
                                 await conn.Connect(token);
 
                                 var progress = new Progress<FtpProgress>(p =>

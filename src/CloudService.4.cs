@@ -9,10 +9,8 @@ using System.Threading.Tasks;
 using SybeFen.Functions.Ftp;
 using System.Collections.Generic;
 using SybeFen.Functions.SQLite;
-using SybeFen.Functions.Server;
 using System.Net.NetworkInformation;
 using System.Collections.Concurrent;
-using SybeFen.Properties;
 using Microsoft.Win32;
 using SybeFen.Functions;
 

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using SybeFen.Controls;
 using SybeFen.Functions.Enums;
 using SybeFen.Functions.SQLite;
 using SybeFen.Models;

@@ -111,7 +111,7 @@ namespace SybeFen
             }
         }
 
-        private async void NotifyInfo(string name, string title, string content, int time)
+        private async void NotifyInfo(string name, string title, string content = "", int time = 2000)
         {
             // The tray balloon depends on the user's IsNotify setting, fetched fresh on every call
             // rather than cached.

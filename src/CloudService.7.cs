@@ -12,7 +12,6 @@ using SybeFen.Functions;
 using SybeFen.Functions.Ftp;
 using SybeFen.Functions.ServiceCommand;
 using SybeFen.Functions.SQLite;
-using SybeFen.Functions.Win32Helpers;
 using SybeFen.Models;
 using SybeFen.Models.Dtos;
 

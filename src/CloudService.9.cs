@@ -14,7 +14,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using SybeFen.Functions;
-using SybeFen.Functions.Context;
 using SybeFen.Functions.Enums;
 using SybeFen.Functions.SQLite;
 using SybeFen.Models;

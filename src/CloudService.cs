@@ -58,7 +58,6 @@ namespace SybeFen
         private volatile bool _isInternetAvailable = false;
         private readonly object _internetStatusLock = new object();
 
-        private System.ComponentModel.IContainer components = null;
         private NotifyIcon minCloud;
         private FolderBrowserDialog selectFolder;
         private BackgroundWorker bgSubFileWork;
@@ -270,7 +269,7 @@ namespace SybeFen
                 {
                     // One ping with a one-second timeout. Any non-success status or thrown
                     // exception is reported as no internet.
-                    var reply = ping.Send("8.8.8.8", 1000); // Google DNS
+                    var reply = ping.Send(System.Configuration.ConfigurationManager.AppSettings["PingHost"], 1000);
                     if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
                     {
                         return true;

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using SybeFen.Functions;
 using SybeFen.Functions.Enums;
 using SybeFen.Models;
-using static SybeFen.Models.Dtos.OtherTypes;
 
 namespace SybeFen
 {

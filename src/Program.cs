@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using SybeFen.Functions;
 using SybeFen.Models;
-using SybeFen.Properties;
 
 namespace SybeFen
 {

@@ -9,7 +9,7 @@ namespace SybeFen.Functions
 {
     public class BaseEncHelper
     {
-        public static object Decode()
+        public static string Decode()
         {
             // Treats the whole token as one Base64 string and returns the decoded text; a token
             // with invalid Base64 makes FromBase64String throw FormatException, and a null token

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using SybeFen.Functions.Ftp;
-using Enums = SybeFen.Functions.Enums;
 
 namespace SybeFen.Functions
 {

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -20,10 +21,12 @@ namespace SybeFen.Functions
         private const int AppMode = 3;
         private readonly HttpClient _http = new HttpClient();
 
+        public static string ServerUrl => ConfigurationManager.AppSettings["ServerUrl"];
+
         public ServerClient()
         {
-            _loginPath = "https://backup-portal.example/Auth/";
-            _basePath = "https://backup-portal.example/Server/";
+            _loginPath = ServerUrl + "Auth/";
+            _basePath = ServerUrl + "Server/";
 
             // Long timeout to allow large uploads. It applies to every request sent by this
             // client.
@@ -68,7 +71,7 @@ namespace SybeFen.Functions
             }
         }
 
-        public async Task<bool> ServerReq(string path, FormUrlEncodedContent content, Action<dynamic> onData = null)
+        public async Task<bool> ServerReq(string path, FormUrlEncodedContent content = null, Action<dynamic> onData = null)
         {
             try
             {
@@ -109,7 +112,20 @@ namespace SybeFen.Functions
             }
         }
 
-        public async Task<(TResult, bool, string)> SendAsync<TResult>(
+        public async Task<bool> ServerReq(string path, object data)
+        {
+            try
+            {
+                return (await SendAsync<object>(path, data)).isSuccess;
+            }
+            catch (Exception e)
+            {
+                SetLog(Enums.LogType.Error, "[ServerReq] Path: " + path + " Mesaj: " + e.Message);
+                return false;
+            }
+        }
+
+        public async Task<(TResult, bool isSuccess, string)> SendAsync<TResult>(
             string path,
             object data,
             CancellationToken token = default(CancellationToken)

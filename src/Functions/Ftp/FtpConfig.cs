@@ -51,7 +51,6 @@ namespace SybeFen.Functions.Ftp
 
             client.Encoding = Encoding.UTF8;
 
-            client.Config.SocketPollInterval = 500;
             client.Config.UploadRateLimit = 0; // 0 sınırsız hız demektir.
             client.Config.UploadDataType = FtpDataType.Binary; //Yükleme Dosya Tipi
         }

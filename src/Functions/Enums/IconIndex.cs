@@ -1,0 +1,7 @@
+namespace SybeFen.Functions.Enums
+{
+    public enum IconIndex
+    {
+        Default = 0
+    }
+}
