@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using FluentFTP;
+using SybeFen.Functions;
+using Xunit;
+
+namespace SybeFen.Tests
+{
+    public class FtpHelperTests
+    {
+        private readonly FtpHelper _ftp = new FtpHelper();
+        private readonly string _dir = "/t" + Guid.NewGuid().ToString("N");
+
+        private static string LocalFile(string text)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        [Fact]
+        public async Task Upload_IsRefusedWhileTheServiceIsUnpaid()
+        {
+            Stand.SignIn(false);
+            Assert.True(await _ftp.CreateDirectory(_dir));
+
+            Assert.False(await _ftp.Upload(LocalFile("x"), _dir + "/x.txt", new Progress<FtpProgress>()));
+            Assert.False(await _ftp.FileExists(_dir + "/x.txt"));
+        }
+
+        [Fact]
+        public async Task UploadMoveDownloadAndDelete_WorkOnTheServerWhenPaid()
+        {
+            Stand.SignIn(true);
+            Assert.True(await _ftp.CreateDirectory(_dir + "/a/b"));
+            Assert.True(await _ftp.Upload(LocalFile("hello"), _dir + "/a/b/x.txt", new Progress<FtpProgress>()));
+
+            Assert.True(await _ftp.MoveFile(_dir + "/a/b/x.txt", _dir + "/a/y.txt"));
+            Assert.False(await _ftp.FileExists(_dir + "/a/b/x.txt"));
+            string local = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            Assert.True(await _ftp.Download(local, _dir + "/a/y.txt", new Progress<FtpProgress>()));
+            Assert.Equal("hello", File.ReadAllText(local));
+            Assert.False(await _ftp.Download(local, _dir + "/a/missing.txt", new Progress<FtpProgress>()));
+
+            Assert.True(await _ftp.DeleteFile(_dir + "/a/y.txt"));
+            Assert.False(await _ftp.FileExists(_dir + "/a/y.txt"));
+            Assert.True(await _ftp.DeleteDirectory(_dir));
+        }
+    }
+}

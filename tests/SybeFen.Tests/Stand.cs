@@ -1,0 +1,37 @@
+using System.Collections.Specialized;
+using System.Net.Http;
+using System.Reflection;
+using Newtonsoft.Json;
+using SybeFen.Functions;
+using SybeFen.Models.Dtos;
+using Xunit;
+
+namespace SybeFen.Tests
+{
+    /// <summary>
+    /// Reaches the stand-ins that stubs/services.sh starts: the portal on 127.0.0.1:5080 and the
+    /// FTP server on 127.0.0.1:21.
+    /// </summary>
+    internal static class Stand
+    {
+        public const string Portal = "http://127.0.0.1:5080/";
+
+        public static FormUrlEncodedContent Credentials(string password = "demo123") =>
+            new NameValueCollection { { "userName", "demo" }, { "password", password } }.ToFormUrlEncodedContent();
+
+        /// <summary>
+        /// Sets the subscription through the stand-in's test-only route, signs in as the program
+        /// does and hands the main window the new token.
+        /// </summary>
+        public static void SignIn(bool paid)
+        {
+            using (var http = new HttpClient())
+                http.PostAsync(Portal + "Test/SetPaid?paid=" + paid, null).Result.EnsureSuccessStatusCode();
+            Assert.Equal(1, new ServerClient().Login("Login", Credentials()).Result);
+            Static("_token", JsonConvert.DeserializeObject<Token>(BaseEncHelper.Decode()));
+        }
+
+        public static void Static(string name, object value) =>
+            typeof(CloudService).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+    }
+}
