@@ -34,12 +34,10 @@ public partial class CloudService : Form
         if (isFolder)
         {
             // Sistem Klasörü Kontrolü
-            var sysDir = Environment.SystemDirectory;
-            // Keeps only the first two segments of the system directory, so "C:\Windows\System32"
-            // becomes "C:\Windows" and anything under the Windows folder is refused, not just
-            // System32.
-            if (path.StartsWith(sysDir.Split('\\')[0] + "\\" + sysDir.Split('\\')[1],
-                    StringComparison.OrdinalIgnoreCase))
+            var sysDir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            // Anything under the Windows folder is refused, not just System32. Where there is no
+            // Windows folder (Mono on Linux gives an empty path) no folder is refused here.
+            if (sysDir != "" && path.StartsWith(sysDir, StringComparison.OrdinalIgnoreCase))
             {
                 MessageBox.Show("Sistem klasörü seçilemez!", @"Warning", MessageBoxButtons.OK,
                     MessageBoxIcon.Warning);

@@ -330,6 +330,9 @@ namespace SybeFen
             CheckForInternetConnection();
             CheckBackedupFile();
             CheckUpdateVersionFile();
+            new Thread(MarkedOrDeleteBackedupFileSync) { IsBackground = true }.Start();
+            new Thread(UnMarkDeleteFileSync) { IsBackground = true }.Start();
+            new Thread(UpdateBackedupVersioningFilesSync) { IsBackground = true }.Start();
             ServerClient.ProgramTemp("Program Initialized");
             // The token is read after the background threads have started, so those threads must
             // not rely on _token at startup.

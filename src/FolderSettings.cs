@@ -53,20 +53,20 @@ namespace SybeFen
         private void GetBackupTypePeriodData()
         {
             cmbxBackupType.DataSource = BackupTypesHelper.BackupTypesToArrayList();
-            cmbxBackupType.DisplayMember = "EnumDescription";
-            cmbxBackupType.ValueMember = "EnumValue";
+            cmbxBackupType.DisplayMember = "Item2";
+            cmbxBackupType.ValueMember = "Item1";
 
 
             cmbxDeletePeriod.DataSource = DeletePeriodTypeHelper.DeletePeriodTypeToArrayList();
-            cmbxDeletePeriod.DisplayMember = "EnumDescription";
-            cmbxDeletePeriod.ValueMember = "EnumValue";
+            cmbxDeletePeriod.DisplayMember = "Item2";
+            cmbxDeletePeriod.ValueMember = "Item1";
 
             cmbxBackupWithExtension.DataSource = BackupWithExtensionHelper.BackupWithExtensionToArrayList();
-            cmbxBackupWithExtension.DisplayMember = "EnumDescription";
-            cmbxBackupWithExtension.ValueMember = "EnumValue";
+            cmbxBackupWithExtension.DisplayMember = "Item2";
+            cmbxBackupWithExtension.ValueMember = "Item1";
 
             // Selecting by display text only works if MyToString returns exactly the
-            // EnumDescription shown in the list. Otherwise the combo keeps its first item.
+            // description shown in the list. Otherwise the combo keeps its first item.
             cmbxBackupType.Text = BackupTypesHelper.MyToString(_getBackup.BackupTypeId);
             cmbxDeletePeriod.Text = DeletePeriodTypeHelper.MyToString(_getBackup.DeletePeriodType);
             cmbxBackupWithExtension.Text = BackupWithExtensionHelper.MyToString(_getBackup.BackupWithExtension);

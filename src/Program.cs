@@ -23,11 +23,10 @@ namespace SybeFen
             var uyariSayisi = 1;
             // Loops while more than one process named SybeFen exists, so only this instance is
             // left running.
-            while (Process.GetProcesses().Count(p => p.ProcessName == "SybeFen") > 1)
+            while (Process.GetProcessesByName("SybeFen").Length > 1)
             {
-                var proc = Process.GetProcessesByName("SybeFen").Last();
-                // Skips the current process; if the last entry by name is this one, the loop comes
-                // round again with the same count.
+                // The last other process by name is closed; this instance is never picked.
+                var proc = Process.GetProcessesByName("SybeFen").Last(p => p.Id != Process.GetCurrentProcess().Id);
                 if (proc == Process.GetCurrentProcess()) continue;
 
                 ServerClient.ProgramTemp($"Açık Program Var! Kapatılmaya Çalışılıyor Deneme:({uyariSayisi})");

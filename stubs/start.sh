@@ -11,5 +11,9 @@ dotnet build "$root/src/SybeFen.csproj" -v q -nologo > /dev/null
 sed -i -e 's#key="ServerUrl" value="[^"]*"#key="ServerUrl" value="http://127.0.0.1:5080/"#' \
        -e 's#key="PingHost" value="[^"]*"#key="PingHost" value="127.0.0.1"#' "$out/SybeFen.exe.config"
 export PATH="$root/stubs:$PATH"
+# Mono names another process after its runtime binary, not after the program, so the program is run
+# through a copy of the runtime named SybeFen: a later start then finds and closes this one by name.
+launcher="${SYBEFEN_STUBS:-/tmp/sybefen-stubs}/SybeFen"
+[ -x "$launcher" ] || cp "$(readlink -f "$(command -v mono)")" "$launcher"
 cd "$out"
-if [ -n "${DISPLAY:-}" ]; then exec mono SybeFen.exe; else exec xvfb-run -a -s "-screen 0 1440x900x24" mono SybeFen.exe; fi
+if [ -n "${DISPLAY:-}" ]; then exec "$launcher" SybeFen.exe; else exec xvfb-run -a -s "-screen 0 1440x900x24" "$launcher" SybeFen.exe; fi
