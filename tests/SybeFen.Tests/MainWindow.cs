@@ -129,25 +129,33 @@ namespace SybeFen.Tests
         /// Backs the root up now, as the context menu does, and waits until the sync thread has
         /// recorded every file as backed up.
         /// </summary>
-        public void BackUp(Backup root)
+        public void BackUp(params Backup[] roots)
         {
-            Select("listViewFolders", root.Id);
+            Call("ListRefresh");
+            Select("listViewFolders", roots.Select(r => r.Id).ToArray());
             Call("lvCtxMenuItemBackup_Click", null, EventArgs.Empty);
             WaitIdle();
-            WaitFor(() => Files(root).Where(f => !f.IsDeleted).All(f => f.IsBackedup));
+            WaitFor(() => roots.SelectMany(Files).Where(f => !f.IsDeleted).All(f => f.IsBackedup));
         }
 
         /// <summary>
         /// Selects and focuses the list item whose row has this Id.
         /// </summary>
-        public void Select(string list, int id) => Ui(() =>
+        public void Select(string list, params int[] ids) => Ui(() =>
         {
             var view = Control<ListView>(list);
             view.SelectedItems.Clear();
-            var item = view.Items.Cast<ListViewItem>().First(i => ((BaseData)i.Tag).Id == id);
-            item.Selected = true;
-            item.Focused = true;
+            foreach (int id in ids)
+            {
+                var item = view.Items.Cast<ListViewItem>().First(i => ((BaseData)i.Tag).Id == id);
+                item.Selected = true;
+                item.Focused = true;
+            }
         });
+
+        public string DownloadFolder => (string)Get("_defaultDownloadPath");
+
+        public List<string> Items(string list) => Ui(() => Control<ListView>(list).Items.Cast<ListViewItem>().Select(i => i.Text).ToList());
 
         public void Dispose()
         {

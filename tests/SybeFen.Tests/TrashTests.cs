@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using SybeFen.Models;
+using Xunit;
+
+namespace SybeFen.Tests
+{
+    [Collection("Main window")]
+    public class TrashTests
+    {
+        private readonly MainWindow _main;
+
+        public TrashTests(MainWindow main) => _main = main;
+
+        private static Backup Row(Backup root) => MainWindow.Sql.FetchSingle<Backup>($"SELECT * FROM Backup WHERE Id={root.Id}");
+
+        private Backup[] BackedUp(params string[] names)
+        {
+            var roots = names.Select(n => _main.AddFolder(_main.Folder(n, new Dictionary<string, string> { [n + ".txt"] = n, ["d/" + n + "-2.txt"] = "2" }))).ToArray();
+            Stand.SignIn(true);
+            _main.BackUp(roots);
+            Stand.SignIn(false);
+            return roots;
+        }
+
+        private void Remove(params Backup[] roots)
+        {
+            _main.Call("ListRefresh");
+            _main.Select("listViewFolders", roots.Select(r => r.Id).ToArray());
+            _main.Post("lvCtxMenuItemSil_Click", null, EventArgs.Empty);
+            Assert.Equal("Emin misiniz?", _main.Answer());
+            MainWindow.WaitFor(() => _main.Ui(() => _main.Control<ListView>("listViewFolders").Enabled) && !(bool)_main.Get("_isSubControl"));
+        }
+
+        [Fact]
+        public void Remove_TrashesBackedUpRootsAndDropsTheOthers()
+        {
+            Backup kept = BackedUp("Kept")[0];
+            Backup plain = _main.AddFolder(_main.Folder("Plain", new Dictionary<string, string> { ["p.txt"] = "p" }));
+
+            Remove(kept, plain);
+
+            Assert.True(Row(kept).IsDeleted);
+            Assert.All(_main.Files(kept), f => Assert.True(f.IsDeleted));
+            Assert.Null(Row(plain));
+            Assert.Empty(_main.Files(plain));
+            Assert.Contains("Kept", _main.Items("listViewFolderTrash"));
+            Assert.DoesNotContain("Kept", _main.Items("listViewFolders"));
+        }
+
+        [Fact]
+        public void Trash_BrowsesDownloadsAndRemovesCompletely()
+        {
+            Backup root = BackedUp("Bin")[0];
+            Remove(root);
+            _main.Ui(() => _main.Control<TabControl>("tabControl1").SelectedIndex = 1);
+
+            _main.Select("listViewFolderTrash", root.Id);
+            _main.Call("listViewFolderTrash_MouseDoubleClick", null, null);
+            Assert.Equal(new[] { "Bin.txt", "d" }, _main.Items("listViewFolderTrash").OrderBy(t => t));
+            _main.Select("listViewFolderTrash", _main.Files(root).Single(f => f.Name == "Bin.txt").Id);
+            Assert.Equal("Bin.txt", _main.Ui(() => _main.Control<Label>("lbl_DirName").Text));
+            _main.Call("tsBtnBack_Click", null, EventArgs.Empty);
+            MainWindow.WaitFor(() => _main.Items("listViewFolderTrash").Contains("Bin"));
+
+            _main.Select("listViewFolderTrash", root.Id);
+            _main.Call("trashBtnDownload_Click", null, EventArgs.Empty);
+            _main.WaitIdle();
+            Assert.Equal("2", File.ReadAllText(Path.Combine(_main.DownloadFolder, "Bin", "d", "Bin-2.txt")));
+
+            _main.Call("trashBtnRemoveCompletely_Click", null, EventArgs.Empty);
+            _main.WaitIdle();
+            Assert.True(Row(root).CompletelyRemoved);
+            Assert.InRange(Row(root).CompletelyRemovedDate.Value, DateTime.Now.AddDays(9), DateTime.Now.AddDays(11));
+            Assert.All(_main.Files(root), f => Assert.True(f.CompletelyRemoved));
+            _main.Ui(() => _main.Control<TabControl>("tabControl1").SelectedIndex = 0);
+        }
+
+        [Fact]
+        public void Restore_BringsFilesBackToTheirPlaceAndRestoreAndDownloadAlsoSavesACopy()
+        {
+            Backup[] roots = BackedUp("Back1", "Back2");
+            Remove(roots);
+            foreach (SubFile file in roots.SelectMany(_main.Files))
+                File.Delete(file.Path);
+
+            _main.Select("listViewFolderTrash", roots[0].Id);
+            _main.Post("trashBtnRestore_Click", null, EventArgs.Empty);
+            _main.Answer();
+            MainWindow.WaitFor(() => File.Exists(Path.Combine(roots[0].Path, "d", "Back1-2.txt")) && !(bool)_main.Get("_isSubControl"));
+
+            _main.Select("listViewFolderTrash", roots[1].Id);
+            _main.Post("trashBtnRestoreAndDownload_Click", null, EventArgs.Empty);
+            _main.Answer();
+            MainWindow.WaitFor(() => File.Exists(Path.Combine(roots[1].Path, "Back2.txt")) && !(bool)_main.Get("_isSubControl"));
+
+            Assert.Equal("Back1", File.ReadAllText(Path.Combine(roots[0].Path, "Back1.txt")));
+            Assert.Equal("Back2", File.ReadAllText(Path.Combine(_main.DownloadFolder, "Back2", "Back2.txt")));
+            Assert.False(File.Exists(Path.Combine(_main.DownloadFolder, "Back1", "Back1.txt")));
+            Assert.All(roots, r => Assert.False(Row(r).IsDeleted));
+            MainWindow.WaitFor(() => roots.SelectMany(_main.Files).All(f => !f.IsDeleted));
+        }
+    }
+}
