@@ -117,7 +117,7 @@ namespace SybeFen
             // rather than cached.
             await Client.ServerReq("GetUserSettings", onData: (o) =>
             {
-                if (!o.data.IsNotify)
+                if (!(bool)o.data.IsNotify)
                     return;
 
                 minCloud.Text = name;
@@ -158,7 +158,7 @@ namespace SybeFen
                 {
                     // With remote management on, the window stays hidden in the tray and only a
                     // warning appears.
-                    if (!o.data.IsRemoteControl)
+                    if (!(bool)o.data.IsRemoteControl)
                     {
                         Show();
                         WindowState = FormWindowState.Normal;

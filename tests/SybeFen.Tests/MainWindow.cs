@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -21,6 +22,9 @@ namespace SybeFen.Tests
         private const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
         public CloudService Form { get; private set; }
         public readonly string Root = Path.Combine(Path.GetTempPath(), "sybefen-tests", Guid.NewGuid().ToString("N"));
+
+        // Minimizing to the tray needs a window manager on the test display.
+        private readonly Process _windowManager = Process.Start(new ProcessStartInfo("openbox") { UseShellExecute = false });
 
         public MainWindow()
         {
@@ -68,6 +72,16 @@ namespace SybeFen.Tests
         /// </summary>
         public void Post(string method, params object[] args) =>
             Form.BeginInvoke(new Action(() => typeof(CloudService).GetMethod(method, Any).Invoke(Form, args)));
+
+        public void Post(Action action) => Form.BeginInvoke(action);
+
+        public static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Any).GetValue(owner);
+
+        /// <summary>
+        /// Runs a private handler of any window (sender and event args left empty).
+        /// </summary>
+        public static void Click(object owner, string handler) =>
+            owner.GetType().GetMethod(handler, Any).Invoke(owner, new object[] { null, EventArgs.Empty });
 
         public T Ui<T>(Func<T> action) => (T)Form.Invoke(action);
 
@@ -160,6 +174,7 @@ namespace SybeFen.Tests
         public void Dispose()
         {
             try { Directory.Delete(Root, true); } catch (IOException) { }
+            _windowManager.Kill();
         }
     }
 
