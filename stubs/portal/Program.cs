@@ -14,7 +14,7 @@
 //
 // Routes: POST /Auth/{Login,TokenControl,GetAppVersion}, POST /Server/<name> (see Handle below) and
 // the test-only POST /Test/SetPaid (paid=true|false, form or query): the only way to mark the
-// subscription paid. By default the account's service is unpaid (expired, Status false).
+// subscription paid; and the test-only POST /Test/SetAppVersion (version, url). By default the account's service is unpaid (expired, Status false).
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -128,6 +128,11 @@ JsonObject Handle(string route, string auth, string? userName, Dictionary<string
         }
         case "Auth/GetAppVersion":
             return new JsonObject { ["status"] = true, ["version"] = Cfg("AppVersion", ""), ["url"] = Cfg("InstallerUrl", "") };
+        case "Test/SetAppVersion":
+            // Test-only: the newest client version and installer that GetAppVersion names.
+            cfg["AppVersion"] = form.GetValueOrDefault("version") ?? "";
+            cfg["InstallerUrl"] = form.GetValueOrDefault("url") ?? "";
+            return new JsonObject { ["status"] = true };
         case "Test/SetPaid":
         {
             var who = form.GetValueOrDefault("userName") ?? account;
