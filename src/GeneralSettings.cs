@@ -117,7 +117,7 @@ namespace SybeFen
             // 
             this.btnSave.Location = new Point(118, 138);
             this.btnSave.Name = "btnSave";
-            this.btnSave.Size = new Size(131, 23);
+            this.btnSave.Size = new Size(131, 30);
             this.btnSave.TabIndex = 3;
             this.btnSave.Text = "Kaydet";
             this.btnSave.UseVisualStyleBackColor = true;

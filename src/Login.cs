@@ -116,7 +116,7 @@ namespace SybeFen
             // 
             this.btnLogin.Location = new Point(118, 148);
             this.btnLogin.Name = "btnLogin";
-            this.btnLogin.Size = new Size(131, 23);
+            this.btnLogin.Size = new Size(131, 30);
             this.btnLogin.TabIndex = 2;
             this.btnLogin.Text = "Giriş Yap";
             this.btnLogin.UseVisualStyleBackColor = true;
