@@ -3,6 +3,8 @@ using System.IO;
 using System.Threading.Tasks;
 using FluentFTP;
 using SybeFen.Functions;
+using SybeFen.Models;
+using SybeFen.Models.Dtos;
 using Xunit;
 
 namespace SybeFen.Tests
@@ -27,6 +29,30 @@ namespace SybeFen.Tests
 
             Assert.False(await _ftp.Upload(LocalFile("x"), _dir + "/x.txt", new Progress<FtpProgress>()));
             Assert.False(await _ftp.FileExists(_dir + "/x.txt"));
+        }
+
+        [Fact]
+        public void CheckStorage_RefusesAnExpiredServiceAndAFullPackage()
+        {
+            var service = new Service { ExpiredDate = DateTime.Now.AddDays(1), ServicePackage = new Package { Limit = 100 } };
+            try
+            {
+                Stand.Static("_token", new Token { Service = service });
+                AuthData.TotalDocumentStorageSize = 60;
+                Assert.True(CloudService.CheckStorage(39));
+                Assert.False(CloudService.CheckStorage(40));
+                AuthData.TotalDocumentStorageSize = 100;
+                Assert.False(CloudService.CheckStorage());
+
+                service.ExpiredDate = DateTime.Now.AddMinutes(-1);
+                AuthData.TotalDocumentStorageSize = 1;
+                Assert.False(CloudService.CheckStorage());
+            }
+            finally
+            {
+                AuthData.TotalDocumentStorageSize = 0;
+                Stand.SignIn(false);
+            }
         }
 
         [Fact]
