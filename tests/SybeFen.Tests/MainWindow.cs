@@ -157,6 +157,8 @@ namespace SybeFen.Tests
         /// </summary>
         public void Select(string list, params int[] ids) => Ui(() =>
         {
+            // A list is selectable once its tab has been shown.
+            Control<TabControl>("tabControl1").SelectedIndex = list == "listViewFolderTrash" ? 1 : 0;
             var view = Control<ListView>(list);
             view.SelectedItems.Clear();
             foreach (int id in ids)

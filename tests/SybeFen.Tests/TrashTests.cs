@@ -56,7 +56,6 @@ namespace SybeFen.Tests
         {
             Backup root = BackedUp("Bin")[0];
             Remove(root);
-            _main.Ui(() => _main.Control<TabControl>("tabControl1").SelectedIndex = 1);
 
             _main.Select("listViewFolderTrash", root.Id);
             _main.Call("listViewFolderTrash_MouseDoubleClick", null, null);
@@ -76,7 +75,31 @@ namespace SybeFen.Tests
             Assert.True(Row(root).CompletelyRemoved);
             Assert.InRange(Row(root).CompletelyRemovedDate.Value, DateTime.Now.AddDays(9), DateTime.Now.AddDays(11));
             Assert.All(_main.Files(root), f => Assert.True(f.CompletelyRemoved));
-            _main.Ui(() => _main.Control<TabControl>("tabControl1").SelectedIndex = 0);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ScheduledPass_DeletesItemsDueForRemovalFromTheServer()
+        {
+            Backup root = BackedUp("Due")[0];
+            Backup other = _main.AddFolder(_main.Folder("Other", new Dictionary<string, string> { ["o.txt"] = "o" }));
+            Remove(root);
+            _main.Select("listViewFolderTrash", root.Id);
+            _main.Call("trashBtnRemoveCompletely_Click", null, EventArgs.Empty);
+            _main.WaitIdle();
+            // Ten days later the removal is due.
+            foreach (string table in new[] { "Backup", "SubFile" })
+                await MainWindow.Sql.ExecuteNonQueryAsync($"UPDATE {table} SET CompletelyRemovedDate='2000-01-01 00:00:00' WHERE CompletelyRemoved=1");
+
+            _main.Call("ProcessDeleteDataControl", System.Threading.CancellationToken.None);
+
+            var ftp = new Functions.FtpHelper();
+            Assert.False(await ftp.FileExists($"/{root.Id}/Due/Due.txt"));
+            Assert.False(await ftp.FileExists($"/{root.Id}/Due/d/Due-2.txt"));
+            Assert.Null(Row(root));
+            Assert.Empty(_main.Files(root));
+            Assert.False(MainWindow.Sql.CheckIfExists($"SELECT COUNT(*) FROM Backup WHERE Path LIKE '{root.Path}/%'"));
+            Assert.NotNull(Row(other));
+            Assert.Single(_main.Files(other));
         }
 
         [Fact]
