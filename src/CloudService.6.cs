@@ -141,6 +141,10 @@ namespace SybeFen
                     minCloud.Visible = true;
                     NotifyInfo("SybeFen", "Yedekleme arka planda çalışıyor.", "Program sağ alt köşede konumlandı.", 2000);
                 }
+                // Under Mono a window hidden to the tray is shown minimized again (and hidden
+                // above), so the tray restore is finished once it reports its normal state.
+                else if (!Visible && minCloud.Visible)
+                    Show();
             }
             else
             {

@@ -118,10 +118,7 @@ namespace SybeFen.Tests
             MainWindow.WaitFor(() => _main.Ui(() => tray.BalloonTipTitle) == "Yedekleme arka planda çalışıyor.");
 
             _main.Call("minCloud_MouseDoubleClick", null, new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0));
-            // Mono maps the window minimized again when it is shown, so only the restored state is
-            // checked here.
-            MainWindow.WaitFor(() => _main.Ui(() => _main.Form.WindowState == FormWindowState.Normal));
-            _main.Ui(() => _main.Form.Show());
+            MainWindow.WaitFor(() => _main.Ui(() => _main.Form.Visible && _main.Form.WindowState == FormWindowState.Normal));
         }
     }
 }
