@@ -25,9 +25,10 @@ namespace SybeFen
             // left running.
             while (Process.GetProcessesByName("SybeFen").Length > 1)
             {
-                // The last other process by name is closed; this instance is never picked.
-                var proc = Process.GetProcessesByName("SybeFen").Last(p => p.Id != Process.GetCurrentProcess().Id);
-                if (proc == Process.GetCurrentProcess()) continue;
+                // The last other process by name is closed; this instance is never picked. When the
+                // other copy has gone by itself, the loop comes round again.
+                var proc = Process.GetProcessesByName("SybeFen").LastOrDefault(p => p.Id != Process.GetCurrentProcess().Id);
+                if (proc == null || proc == Process.GetCurrentProcess()) continue;
 
                 ServerClient.ProgramTemp($"Açık Program Var! Kapatılmaya Çalışılıyor Deneme:({uyariSayisi})");
                 // Asks for a normal close first; if the process has not exited right after, it is
@@ -39,6 +40,9 @@ namespace SybeFen
                     ServerClient.ProgramTemp($"Program Belirtilen Sürede Kapanmadı! Zorla Kapatılıyor... Deneme:({uyariSayisi})");
                     proc.Kill();
                 }
+                // A killed copy stays listed until it has exited, so it is waited for (Mono's
+                // WaitForExit does not wait for a process it did not start).
+                System.Threading.SpinWait.SpinUntil(() => proc.HasExited, 10_000);
 
                 uyariSayisi++;
             }

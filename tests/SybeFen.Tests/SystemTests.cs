@@ -146,28 +146,32 @@ namespace SybeFen.Tests
         [Fact]
         public void Start_ClosesTheOtherRunningCopy()
         {
-            // Run through a copy of the Mono runtime named after the program, as stubs/start.sh does.
+            // Run through a copy of the Mono runtime named after the program, as stubs/start.sh does,
+            // and left detached by a shell that exits at once, as a desktop launcher leaves it.
             string launcher = Path.Combine(_main.Root, "SybeFen");
             Directory.CreateDirectory(_main.Root);
             Process.Start("cp", $"/usr/bin/mono-sgen {launcher}").WaitForExit();
-            var start = new ProcessStartInfo(launcher, $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SybeFen.exe")}\"") { UseShellExecute = false };
-            // Without a saved token the copies wait at the sign-in window.
-            start.EnvironmentVariables["HOME"] = _main.Root;
-            Process first = Process.Start(start), second = null;
+            var start = new ProcessStartInfo("sh", $"-c '\"{launcher}\" \"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SybeFen.exe")}\" &'") { UseShellExecute = false };
+            // Without a saved token the copies wait at the sign-in window; their logs go to the
+            // test's own folder.
+            start.EnvironmentVariables["HOME"] = start.EnvironmentVariables["TMPDIR"] = _main.Root;
             try
             {
+                Process.Start(start).WaitForExit();
                 Thread.Sleep(15_000);
-                Assert.False(first.HasExited);
+                Process first = Process.GetProcessesByName("SybeFen").Single();
 
-                second = Process.Start(start);
+                Process.Start(start).WaitForExit();
 
-                Assert.True(first.WaitForExit(60_000));
-                Thread.Sleep(2_000);
-                Assert.False(second.HasExited);
+                MainWindow.WaitFor(() => first.HasExited);
+                Thread.Sleep(5_000);
+                Assert.NotEqual(first.Id, Process.GetProcessesByName("SybeFen").Single().Id);
+                string log = File.ReadAllText(Path.Combine(_main.Root, "Torneria", "Program.log"));
+                Assert.InRange(log.Split(new[] { "Kapatılmaya" }, StringSplitOptions.None).Length - 1, 1, 3);
             }
             finally
             {
-                foreach (var process in new[] { first, second }.Where(p => p != null && !p.HasExited))
+                foreach (var process in Process.GetProcessesByName("SybeFen"))
                     process.Kill();
             }
         }
