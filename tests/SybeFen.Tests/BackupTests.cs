@@ -27,7 +27,7 @@ namespace SybeFen.Tests
             try
             {
                 _main.Call("ListRefresh");
-                _main.Select("listViewFolders", root.Id);
+                _main.Select("listViewFolders", root);
                 _main.Call("lvCtxMenuItemBackup_Click", null, EventArgs.Empty);
                 _main.WaitIdle();
                 Assert.False(await _ftp.FileExists($"/{root.Id}/Photos/a.jpg"));
@@ -54,7 +54,7 @@ namespace SybeFen.Tests
             _main.BackUp(root);
             Stand.SignIn(false);
 
-            _main.Select("listViewFolders", root.Id);
+            _main.Select("listViewFolders", root);
             _main.Call("lvCtxMenuItemDownload_Click", null, EventArgs.Empty);
             _main.WaitIdle();
 
@@ -78,9 +78,9 @@ namespace SybeFen.Tests
             var version = MainWindow.Sql.FetchSingle<VersionedFileData>($"SELECT * FROM VersionedFileData WHERE FileId={file.Id}");
             Assert.True(await _ftp.FileExists(version.RemotePath));
 
-            _main.Select("listViewFolders", root.Id);
+            _main.Select("listViewFolders", root);
             _main.Ui(() => _main.Call("listViewFolders_MouseDoubleClick", null, null));
-            _main.Select("listViewFolders", file.Id);
+            _main.Select("listViewFolders", file);
             _main.Call("ListItemCtxMenuOpened", null, EventArgs.Empty);
             var menu = _main.Control<ToolStripMenuItem>("lvCtxMenuItemVersioned");
             var download = _main.Ui(() => ((ToolStripMenuItem)menu.DropDownItems[0]).DropDownItems[0]);

@@ -22,11 +22,11 @@ namespace SybeFen.Tests
             string path = _main.Folder("Work", new Dictionary<string, string> { ["w.txt"] = "12345", ["sub/s.txt"] = "s" });
             Backup root = _main.AddFolder(path);
 
-            _main.Select("listViewFolders", root.Id);
+            _main.Select("listViewFolders", root);
             _main.Call("listViewFolders_MouseDoubleClick", null, null);
             Assert.Equal(new[] { "sub", "w.txt" }, _main.Items("listViewFolders").OrderBy(t => t));
 
-            _main.Select("listViewFolders", _main.Files(root).Single(f => f.Name == "w.txt").Id);
+            _main.Select("listViewFolders", _main.Files(root).Single(f => f.Name == "w.txt"));
             Assert.Equal("w.txt", _main.Ui(() => _main.Control<Label>("lbl_DirName").Text));
             Assert.Equal("5 B", _main.Ui(() => _main.Control<Label>("lbl_DirSize").Text));
 
@@ -46,7 +46,7 @@ namespace SybeFen.Tests
             Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
             string log = Path.Combine(Environment.GetEnvironmentVariable("SYBEFEN_STUBS") ?? "/tmp/sybefen-stubs", "explorer.log");
 
-            _main.Select("listViewFolders", root.Id);
+            _main.Select("listViewFolders", root);
             _main.Call("lvCtxMenuItemOpenFolder_Click", null, EventArgs.Empty);
 
             MainWindow.WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Contains(path));

@@ -146,24 +146,25 @@ namespace SybeFen.Tests
         public void BackUp(params Backup[] roots)
         {
             Call("ListRefresh");
-            Select("listViewFolders", roots.Select(r => r.Id).ToArray());
+            Select("listViewFolders", roots);
             Call("lvCtxMenuItemBackup_Click", null, EventArgs.Empty);
             WaitIdle();
             WaitFor(() => roots.SelectMany(Files).Where(f => !f.IsDeleted).All(f => f.IsBackedup));
         }
 
         /// <summary>
-        /// Selects and focuses the list item whose row has this Id.
+        /// Selects and focuses the list items of these rows; folders and files number their Ids
+        /// separately, so an item is matched by its row's type and Id.
         /// </summary>
-        public void Select(string list, params int[] ids) => Ui(() =>
+        public void Select(string list, params BaseData[] rows) => Ui(() =>
         {
             // A list is selectable once its tab has been shown.
             Control<TabControl>("tabControl1").SelectedIndex = list == "listViewFolderTrash" ? 1 : 0;
             var view = Control<ListView>(list);
             view.SelectedItems.Clear();
-            foreach (int id in ids)
+            foreach (BaseData row in rows)
             {
-                var item = view.Items.Cast<ListViewItem>().First(i => ((BaseData)i.Tag).Id == id);
+                var item = view.Items.Cast<ListViewItem>().First(i => i.Tag.GetType() == row.GetType() && ((BaseData)i.Tag).Id == row.Id);
                 item.Selected = true;
                 item.Focused = true;
             }

@@ -29,7 +29,7 @@ namespace SybeFen.Tests
         private void Remove(params Backup[] roots)
         {
             _main.Call("ListRefresh");
-            _main.Select("listViewFolders", roots.Select(r => r.Id).ToArray());
+            _main.Select("listViewFolders", roots);
             _main.Post("lvCtxMenuItemSil_Click", null, EventArgs.Empty);
             Assert.Equal("Emin misiniz?", _main.Answer());
             MainWindow.WaitFor(() => _main.Ui(() => _main.Control<ListView>("listViewFolders").Enabled) && !(bool)_main.Get("_isSubControl"));
@@ -57,15 +57,15 @@ namespace SybeFen.Tests
             Backup root = BackedUp("Bin")[0];
             Remove(root);
 
-            _main.Select("listViewFolderTrash", root.Id);
+            _main.Select("listViewFolderTrash", root);
             _main.Call("listViewFolderTrash_MouseDoubleClick", null, null);
             Assert.Equal(new[] { "Bin.txt", "d" }, _main.Items("listViewFolderTrash").OrderBy(t => t));
-            _main.Select("listViewFolderTrash", _main.Files(root).Single(f => f.Name == "Bin.txt").Id);
+            _main.Select("listViewFolderTrash", _main.Files(root).Single(f => f.Name == "Bin.txt"));
             Assert.Equal("Bin.txt", _main.Ui(() => _main.Control<Label>("lbl_DirName").Text));
             _main.Call("tsBtnBack_Click", null, EventArgs.Empty);
             MainWindow.WaitFor(() => _main.Items("listViewFolderTrash").Contains("Bin"));
 
-            _main.Select("listViewFolderTrash", root.Id);
+            _main.Select("listViewFolderTrash", root);
             _main.Call("trashBtnDownload_Click", null, EventArgs.Empty);
             _main.WaitIdle();
             Assert.Equal("2", File.ReadAllText(Path.Combine(_main.DownloadFolder, "Bin", "d", "Bin-2.txt")));
@@ -83,7 +83,7 @@ namespace SybeFen.Tests
             Backup root = BackedUp("Due")[0];
             Backup other = _main.AddFolder(_main.Folder("Other", new Dictionary<string, string> { ["o.txt"] = "o" }));
             Remove(root);
-            _main.Select("listViewFolderTrash", root.Id);
+            _main.Select("listViewFolderTrash", root);
             _main.Call("trashBtnRemoveCompletely_Click", null, EventArgs.Empty);
             _main.WaitIdle();
             // Ten days later the removal is due.
@@ -110,12 +110,12 @@ namespace SybeFen.Tests
             foreach (SubFile file in roots.SelectMany(_main.Files))
                 File.Delete(file.Path);
 
-            _main.Select("listViewFolderTrash", roots[0].Id);
+            _main.Select("listViewFolderTrash", roots[0]);
             _main.Post("trashBtnRestore_Click", null, EventArgs.Empty);
             _main.Answer();
             MainWindow.WaitFor(() => File.Exists(Path.Combine(roots[0].Path, "d", "Back1-2.txt")) && !(bool)_main.Get("_isSubControl"));
 
-            _main.Select("listViewFolderTrash", roots[1].Id);
+            _main.Select("listViewFolderTrash", roots[1]);
             _main.Post("trashBtnRestoreAndDownload_Click", null, EventArgs.Empty);
             _main.Answer();
             MainWindow.WaitFor(() => File.Exists(Path.Combine(roots[1].Path, "Back2.txt")) && !(bool)_main.Get("_isSubControl"));
