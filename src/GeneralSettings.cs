@@ -96,9 +96,9 @@ namespace SybeFen
             // 
             // btnBrowse
             // 
-            this.btnBrowse.Location = new Point(305, 48);
+            this.btnBrowse.Location = new Point(305, 45);
             this.btnBrowse.Name = "btnBrowse";
-            this.btnBrowse.Size = new Size(34, 24);
+            this.btnBrowse.Size = new Size(34, 30);
             this.btnBrowse.TabIndex = 1;
             this.btnBrowse.Text = "...";
             this.btnBrowse.UseVisualStyleBackColor = true;
