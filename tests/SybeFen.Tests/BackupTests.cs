@@ -79,7 +79,7 @@ namespace SybeFen.Tests
             Assert.True(await _ftp.FileExists(version.RemotePath));
 
             _main.Select("listViewFolders", root);
-            _main.Ui(() => _main.Call("listViewFolders_MouseDoubleClick", null, null));
+            _main.Call("listViewFolders_MouseDoubleClick", null, null);
             _main.Select("listViewFolders", file);
             _main.Call("ListItemCtxMenuOpened", null, EventArgs.Empty);
             var menu = _main.Control<ToolStripMenuItem>("lvCtxMenuItemVersioned");

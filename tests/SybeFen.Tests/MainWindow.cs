@@ -83,9 +83,18 @@ namespace SybeFen.Tests
         public static void Click(object owner, string handler) =>
             owner.GetType().GetMethod(handler, Any).Invoke(owner, new object[] { null, EventArgs.Empty });
 
-        public T Ui<T>(Func<T> action) => (T)Form.Invoke(action);
+        /// <summary>
+        /// Runs on the UI thread and waits for it; a handler left showing an unanswered box fails
+        /// the test instead of blocking the run for good.
+        /// </summary>
+        public T Ui<T>(Func<T> action)
+        {
+            IAsyncResult call = Form.BeginInvoke(action);
+            Assert.True(call.AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(3)), "UI thread blocked");
+            return (T)Form.EndInvoke(call);
+        }
 
-        public void Ui(Action action) => Form.Invoke(action);
+        public void Ui(Action action) => Ui(() => { action(); return true; });
 
         /// <summary>
         /// Waits for the message box the program shows, answers it and returns its text.

@@ -32,7 +32,10 @@ namespace SybeFen.Tests
             _main.Select("listViewFolders", roots);
             _main.Post("lvCtxMenuItemSil_Click", null, EventArgs.Empty);
             Assert.Equal("Emin misiniz?", _main.Answer());
-            MainWindow.WaitFor(() => _main.Ui(() => _main.Control<ListView>("listViewFolders").Enabled) && !(bool)_main.Get("_isSubControl"));
+            // The answered box may let this check in before the handler goes on, so the roots must
+            // also have left the folder list.
+            MainWindow.WaitFor(() => !(bool)_main.Get("_isSubControl") && _main.Ui(() => _main.Control<ListView>("listViewFolders") is var list
+                && list.Enabled && !list.Items.Cast<ListViewItem>().Any(i => i.Tag is Backup row && roots.Any(r => r.Id == row.Id))));
         }
 
         [Fact]
