@@ -6,6 +6,9 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 data=${SYBEFEN_STUBS:-/tmp/sybefen-stubs}
 mkdir -p "$data/ftp" "$data/downloads"
+# The servers run from their data folder, so a checkout removed later does not take their working
+# directory with it (pyftpdlib fails every CWD once its own is gone).
+cd "$data" && data=$PWD
 up() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 wait_up() { for _ in $(seq 1 120); do up "$1" && return 0; sleep 0.5; done; echo "port $1 did not open" >&2; exit 1; }
 

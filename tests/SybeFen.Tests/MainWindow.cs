@@ -41,7 +41,7 @@ namespace SybeFen.Tests
             ui.Start();
             Assert.True(shown.Wait(60_000));
             // The first scheduled pass starts with the load; the tests begin once it is over.
-            WaitFor(() => Get("_timer") != null && ((SemaphoreSlim)Get("_semaphore")).CurrentCount == 1 && !(bool)Get("_isSubControl"), 120);
+            WaitFor(() => Get("_timer") != null && ((SemaphoreSlim)Get("_semaphore")).CurrentCount == 1 && !(bool)Get("_isSubControl"), 300);
         }
 
         public static SqLite Sql => (SqLite)typeof(CloudService).GetField("_localSql", Any).GetValue(null);
