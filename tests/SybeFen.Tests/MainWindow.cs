@@ -173,11 +173,13 @@ namespace SybeFen.Tests
             view.SelectedItems.Clear();
             foreach (BaseData row in rows)
             {
-                var item = view.Items.Cast<ListViewItem>().First(i => i.Tag.GetType() == row.GetType() && ((BaseData)i.Tag).Id == row.Id);
+                var item = view.Items.Cast<ListViewItem>().First(i => Shows(i, row));
                 item.Selected = true;
                 item.Focused = true;
             }
         });
+
+        public static bool Shows(ListViewItem item, BaseData row) => item.Tag.GetType() == row.GetType() && ((BaseData)item.Tag).Id == row.Id;
 
         public string DownloadFolder => (string)Get("_defaultDownloadPath");
 

@@ -35,7 +35,7 @@ namespace SybeFen.Tests
             // The answered box may let this check in before the handler goes on, so the roots must
             // also have left the folder list.
             MainWindow.WaitFor(() => !(bool)_main.Get("_isSubControl") && _main.Ui(() => _main.Control<ListView>("listViewFolders") is var list
-                && list.Enabled && !list.Items.Cast<ListViewItem>().Any(i => i.Tag is Backup row && roots.Any(r => r.Id == row.Id))));
+                && list.Enabled && !list.Items.Cast<ListViewItem>().Any(i => roots.Any(r => MainWindow.Shows(i, r)))));
         }
 
         [Fact]
