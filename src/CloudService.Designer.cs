@@ -371,7 +371,7 @@ namespace SybeFen
             lbl_DirSize.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Bold);
             lbl_DirSize.Location = new System.Drawing.Point(54, 55);
             lbl_DirSize.Name = "lbl_DirSize";
-            lbl_DirSize.Size = new System.Drawing.Size(333, 16);
+            lbl_DirSize.Size = new System.Drawing.Size(333, 20);
             lbl_DirSize.TabIndex = 5;
             lbl_DirSize.Text = "***********";
             // 

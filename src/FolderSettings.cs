@@ -185,7 +185,7 @@ namespace SybeFen
             this.btnSave.Location = new Point(118, 328);
             this.btnSave.Margin = new Padding(3, 2, 3, 2);
             this.btnSave.Name = "btnSave";
-            this.btnSave.Size = new Size(131, 23);
+            this.btnSave.Size = new Size(131, 30);
             this.btnSave.TabIndex = 4;
             this.btnSave.Text = "Kaydet";
             this.btnSave.UseVisualStyleBackColor = true;
