@@ -192,11 +192,18 @@ namespace SybeFen
 
             // Files are written before folders; both lists may hold the same row twice when a
             // selected child is also inside a selected folder.
-            if (files.Count > 0)
-                await FetchUpdateFileData(files);
+            try
+            {
+                if (files.Count > 0)
+                    await FetchUpdateFileData(files);
 
-            if (folders.Count > 0)
-                await FetchUpdateBackupData(folders);
+                if (folders.Count > 0)
+                    await FetchUpdateBackupData(folders);
+            }
+            catch (Exception exception)
+            {
+                Helper.WriteCatchLog(exception, "trashBtnRemoveCompletely_Click");
+            }
             
             _isSubControl = false;
             _checkedFolder = "";
@@ -411,14 +418,21 @@ ORDER BY f.Id ASC;";
             List<DownloadData> lst = new List<DownloadData>();
             foreach (ListViewItem item in listViewFolderTrash.SelectedItems)
             {
-                bool isBackup = _backTrashPaths.Any() && ((BaseData)item.Tag).CheckArchive;
-                BaseData data = (BaseData)item.Tag;
+                try
+                {
+                    bool isBackup = _backTrashPaths.Any() && ((BaseData)item.Tag).CheckArchive;
+                    BaseData data = (BaseData)item.Tag;
 
-                //Önce ortak konuma indir.
-                await FtpDownload(FtpNowDownload(data.Id, isBackup, true).ToList());
-                //Geri yükle
-                var restoreData = await RestoreBackup(data.Id, isBackup);
-                await FtpDownload(restoreData, FtpLocalExists.Skip);
+                    //Önce ortak konuma indir.
+                    await FtpDownload(FtpNowDownload(data.Id, isBackup, true).ToList());
+                    //Geri yükle
+                    var restoreData = await RestoreBackup(data.Id, isBackup);
+                    await FtpDownload(restoreData, FtpLocalExists.Skip);
+                }
+                catch (Exception exception)
+                {
+                    Helper.WriteCatchLog(exception, "trashBtnRestoreAndDownload_Click");
+                }
             }
         }
 

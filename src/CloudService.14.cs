@@ -219,7 +219,9 @@ SELECT * FROM FolderTree ORDER BY Id DESC";
 
     private void lvCtxMenuItemAyar_Click(object sender, EventArgs e)
     {
-        // Assumes a selection exists; with none, SelectedItems[0] throws.
+        // Opens only for a selected item.
+        if (listViewFolders.SelectedItems.Count == 0)
+            return;
         var folderSetting = new FolderSettings((Backup)listViewFolders.SelectedItems[0].Tag);
         folderSetting.ShowDialog();
     }
@@ -241,12 +243,13 @@ SELECT * FROM FolderTree ORDER BY Id DESC";
                 await ProcessBackupLoadData(backups);
             });
             await Task.WhenAll(task);
-            // If ProcessBackupLoadData throws, this line is skipped and _isSubControl stays true,
-            // so the delete handler keeps refusing with its warning.
             _isSubControl = false;
         }
         catch (Exception exception)
         {
+            // A failed backup clears the busy flag too, so the delete handler does not keep
+            // refusing with its warning.
+            _isSubControl = false;
             Helper.WriteCatchLog(exception);
         }
     }
@@ -260,6 +263,8 @@ SELECT * FROM FolderTree ORDER BY Id DESC";
     private void lvCtxMenuItemOpenFolder_Click(object sender, EventArgs e)
     {
         // ToolTipText holds the local path of the entry; it is passed to explorer as its argument.
+        if (listViewFolders.SelectedItems.Count == 0)
+            return;
         if (Directory.Exists(listViewFolders.SelectedItems[0].ToolTipText))
         {
             var startInfo = new ProcessStartInfo
@@ -286,9 +291,9 @@ SELECT * FROM FolderTree ORDER BY Id DESC";
 
         var progress = new Progress<FtpProgress>(p =>
         {
-            // Treats a progress value of exactly 1 as a finished transfer and fills the bar; any
-            // other value is shown as is.
-            if ((int)p.Progress == 1)
+            // Treats a progress of 100 percent as a finished transfer and fills the bar; any other
+            // value is shown as is, an unknown progress (-1) as 0.
+            if ((int)p.Progress == 100)
             {
                 progressFtpBackup.Value = 100;
             }
@@ -297,7 +302,7 @@ SELECT * FROM FolderTree ORDER BY Id DESC";
                 lblproc1.Text = p.RemotePath + " --> " + p.LocalPath;
                 lblproc2.Text =
                     $@"{Helper.FormatBytes(versionData.Size)} - {p.TransferSpeedToString()} - {p.ETA}";
-                progressFtpBackup.Value = (int)p.Progress;
+                progressFtpBackup.Value = Math.Max((int)p.Progress, 0);
                 // When no backup is running, the labels and bar are reset right after being set,
                 // so only a running backup keeps live progress on screen.
                 if (_isBackupWork) return;

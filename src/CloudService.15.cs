@@ -181,9 +181,9 @@ namespace SybeFen
 
                     var progressHandler = new Progress<FtpProgress>(p =>
                     {
-                        // A progress value truncated to 1 resets the labels and bar to their idle
-                        // state instead of showing live figures.
-                        if((int)p.Progress == 1)
+                        // A finished transfer (the percentage truncated to 100) resets the labels
+                        // and bar to their idle state instead of showing live figures.
+                        if((int)p.Progress == 100)
                         {
                             lblproc1.Invoke(new MethodInvoker(() => lblproc1.Text = "/__________ --> /__________"));
                             lblproc2.Invoke(new MethodInvoker(() => lblproc2.Text = "00 MB - 00 MB/s - --:--:--"));
@@ -196,8 +196,8 @@ namespace SybeFen
                             // transfer progress.
                             lblproc2.Invoke(new MethodInvoker(() => lblproc2.Text = $"{Helper.FormatBytes(backup.Size)} - {p.TransferSpeedToString()} - {p.ETA}"));
                             // The percentage is truncated to an int before it is set on the
-                            // progress bar.
-                            this.BeginInvoke(new Action<int>(value => progressFtpBackup.Value = value), (int)p.Progress);
+                            // progress bar; an unknown progress (-1) shows as 0.
+                            this.BeginInvoke(new Action<int>(value => progressFtpBackup.Value = value), Math.Max((int)p.Progress, 0));
                         }
                     });
 

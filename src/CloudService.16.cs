@@ -34,35 +34,37 @@ namespace SybeFen
             AllFileData.Add(watcher.subFile);
             if (isBackup)
             {
+                // The shared collection is cleared first so keys from an earlier event are not
+                // sent again.
+                param.Clear();
+                param.Add("folderPath", parentFolder.Path);
+                param.Add("folderId", parentFolder.Id.ToString());
+                param.Add("filePath", watcher.subFile.Path);
+                param.Add("filId", watcher.subFile.Id.ToString());
+                param.Add("backupDate", Helper.DateCultureInfoTr(DateTime.Now));
+
+                if (o.versionedFile != null)
+                {
+                    if (backupTypes == BackupTypes.WithVersion)
+                    {
+                        VersionedFileData versionedFile = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
+                        // The current remote copy is moved to the version path before the upload
+                        // replaces it. The versioned entry is reported to the server only when the
+                        // remote move succeeds; otherwise the file is reported without version
+                        // fields.
+                        if (await FtpConnection.MoveFile(watcher.subFile.BackedupPath, versionedFile.RemotePath))
+                        {
+                            param.Add(versionedFile.ToParamEncode());
+                            param.Add("isVsFile", true.ToString());
+                        }
+
+                        versionedFile = null;
+                    }
+                }
+
                 if (await FtpConnection.Upload(watcher.subFile.Path, watcher.subFile.BackedupPath, new Progress<FtpProgress>()))
                 {
-                    // The shared collection is cleared first so keys from an earlier event are not
-                    // sent again.
-                    param.Clear();
-                    param.Add("folderPath", parentFolder.Path);
-                    param.Add("folderId", parentFolder.Id.ToString());
-                    param.Add("filePath", watcher.subFile.Path);
-                    param.Add("filId", watcher.subFile.Id.ToString());
-                    param.Add("backupDate", Helper.DateCultureInfoTr(DateTime.Now));
                     param.Add("isBackedup", true.ToString());
-
-                    if (o.versionedFile != null)
-                    {
-                        if (backupTypes == BackupTypes.WithVersion)
-                        {
-                            VersionedFileData versionedFile = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
-                            // The versioned entry is reported to the server only when the remote
-                            // move succeeds; otherwise the file is reported without version
-                            // fields.
-                            if (await FtpConnection.MoveFile(watcher.subFile.BackedupPath, versionedFile.RemotePath))
-                            {
-                                param.Add(versionedFile.ToParamEncode());
-                                param.Add("isVsFile", true.ToString());
-                            }
-
-                            versionedFile = null;
-                        }
-                    }
 
                     // The icon refresh is not awaited, so the server report does not wait for it.
                     Task.Run(() => backupIcon(parentFolder));
@@ -102,31 +104,32 @@ namespace SybeFen
             watcher.subFile = ((JObject)o.file).ToObject<SubFile>();
             // The parent directory is created first so the upload has a target folder.
             await FtpConnection.CreateDirectory(watcher.parentFolder.BackedupPath);
+            NameValueCollection param = new NameValueCollection()
+            {
+                { "folderPath", watcher.parentFolder.Path },
+                { "folderId", watcher.parentFolder.Id.ToString() },
+                { "filePath", watcher.subFile.Path },
+                { "filId", watcher.subFile.Id.ToString() },
+                { "backupDate", Helper.DateCultureInfoTr(DateTime.Now) }
+            };
+
+            // Any current remote copy is moved to the version path before the upload replaces it.
+            if (o.versionedFile != null)
+            {
+                if (backupTypes == BackupTypes.WithVersion)
+                {
+                    VersionedFileData versionedFile = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
+                    if (await FtpConnection.MoveFile(watcher.subFile.BackedupPath, versionedFile.RemotePath))
+                    {
+                        param.Add(versionedFile.ToParamEncode());
+                        param.Add("isVsFile", true.ToString());
+                    }
+                    versionedFile = null;
+                }
+            }
             if (await FtpConnection.Upload(watcher.subFile.Path, watcher.subFile.BackedupPath, new Progress<FtpProgress>()))
             {
-                NameValueCollection param = new NameValueCollection()
-                {
-                    { "folderPath", watcher.parentFolder.Path },
-                    { "folderId", watcher.parentFolder.Id.ToString() },
-                    { "filePath", watcher.subFile.Path },
-                    { "filId", watcher.subFile.Id.ToString() },
-                    { "backupDate", Helper.DateCultureInfoTr(DateTime.Now) },
-                    { "isBackedup", true.ToString() }
-                };
-
-                if (o.versionedFile != null)
-                {
-                    if (backupTypes == BackupTypes.WithVersion)
-                    {
-                        VersionedFileData versionedFile = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
-                        if (await FtpConnection.MoveFile(watcher.subFile.BackedupPath, versionedFile.RemotePath))
-                        {
-                            param.Add(versionedFile.ToParamEncode());
-                            param.Add("isVsFile", true.ToString());
-                        }
-                        versionedFile = null;
-                    }
-                }
+                param.Add("isBackedup", true.ToString());
                 Task.Run(() => backupIcon(watcher.parentFolder));
                 await Client.ServerReq("FileBackedUp", param.ToFormUrlEncodedContent(), (object _) => { });
                 param = null;

@@ -27,33 +27,34 @@ namespace SybeFen
             // Nothing is uploaded or reported unless the root backup is marked as backed up, but
             // the file is still added to AllFileData.
             if (za.rootBackup.IsBackedup)
-                if (await FtpConnection.Upload(subFile.Path, subFile.BackedupPath, new Progress<FtpProgress>()))
-                {
-                    // The shared param collection is cleared and refilled, so fields from an
-                    // earlier file do not carry over into this request.
-                    param.Clear();
-                    param.Add("folderPath", parentFolder.Path);
-                    param.Add("folderId", parentFolder.Id.ToString());
-                    param.Add("filePath", subFile.Path);
-                    param.Add("filId", subFile.Id.ToString());
-                    param.Add("backupDate", Helper.DateCultureInfoTr(DateTime.Now));
-                    param.Add("isBackedup", true.ToString());
+            {
+                // The shared param collection is cleared and refilled, so fields from an
+                // earlier file do not carry over into this request.
+                param.Clear();
+                param.Add("folderPath", parentFolder.Path);
+                param.Add("folderId", parentFolder.Id.ToString());
+                param.Add("filePath", subFile.Path);
+                param.Add("filId", subFile.Id.ToString());
+                param.Add("backupDate", Helper.DateCultureInfoTr(DateTime.Now));
 
-                    if (o.versionedFile != null)
+                if (o.versionedFile != null)
+                {
+                    if (za.rootBackup.BackupTypeId == BackupTypes.WithVersion)
                     {
-                        if (za.rootBackup.BackupTypeId == BackupTypes.WithVersion)
+                        var fileVersion = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
+                        // The previous copy is moved to the version path before the new file is
+                        // uploaded to BackedupPath, so the upload does not overwrite it.
+                        if (await FtpConnection.MoveFile(subFile.BackedupPath, fileVersion.RemotePath))
                         {
-                            var fileVersion = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
-                            // Here the new file has already been uploaded to BackedupPath, so this
-                            // move carries the just-uploaded copy to the version path, not the
-                            // previous one.
-                            if (await FtpConnection.MoveFile(subFile.BackedupPath, fileVersion.RemotePath))
-                            {
-                                param.Add(fileVersion.ToParamEncode());
-                                param.Add("isVsFile", true.ToString());
-                            }
+                            param.Add(fileVersion.ToParamEncode());
+                            param.Add("isVsFile", true.ToString());
                         }
                     }
+                }
+
+                if (await FtpConnection.Upload(subFile.Path, subFile.BackedupPath, new Progress<FtpProgress>()))
+                {
+                    param.Add("isBackedup", true.ToString());
 
                     // The folder hierarchy refresh runs in a separate task and is not awaited, so
                     // it can still be running when the server request is made.
@@ -61,6 +62,7 @@ namespace SybeFen
 
                     await Client.ServerReq("FileBackedUp", ParamHelper.ToFormUrlEncodedContent(param), _ => { });
                 }
+            }
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace SybeFen
                 int fileCount = 0;
                 int versionedFileCount = 0;
                 
-                await Client.ServerReq("GetDataCount", null, (dynamic o) =>
+                bool countSuccess = await Client.ServerReq("GetDataCount", null, (dynamic o) =>
                 {
                     backupCount = (int)o.backupCount;
                     fileCount = (int)o.fileCount;
@@ -76,8 +76,9 @@ namespace SybeFen
                 
                 // Any mismatch between the server's backup, file or version counts and the local
                 // rows triggers a full reload. A backup or file count that differs alone is
-                // enough, and so is a version count that differs alone.
-                if (!(backupCount == localBackupCount && fileCount == localFileCount) || !(versionedFileCount == localVsCount))
+                // enough, and so is a version count that differs alone. Without the server's
+                // counts the local rows are kept as they are.
+                if (countSuccess && (!(backupCount == localBackupCount && fileCount == localFileCount) || !(versionedFileCount == localVsCount)))
                 {
                     // The true flag is passed when the local data is out of step with the server,
                     // before the three tables are fetched again in order: backups, then files,
@@ -329,7 +330,7 @@ namespace SybeFen
                 if (backup.CheckArchive && backup.IsDeleted)
                 {
                     if ((backup.CompletelyRemoved && backup.CompletelyRemovedDate < currentDate) ||
-                        (backup.DeletePeriodType == DeletePeriodType.FifteenDayLater && backup.DeletionDate.Value.AddDays(15) < currentDate))
+                        (backup.DeletePeriodType == DeletePeriodType.FifteenDayLater && backup.DeletionDate?.AddDays(15) < currentDate))
                     {
                         delFiles.Add(new DeleteData()
                         {

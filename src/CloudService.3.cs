@@ -83,9 +83,10 @@ namespace SybeFen
                                 // thread.
                                 var progress = new Progress<FtpProgress>(p =>
                                 {
-                                    // When the cast progress equals 1, the labels and bar are
-                                    // reset to their idle text instead of showing paths and speed.
-                                    if ((int)p.Progress == 1)
+                                    // When the cast progress reaches 100 (a percentage), the labels
+                                    // and bar are reset to their idle text instead of showing paths
+                                    // and speed.
+                                    if ((int)p.Progress == 100)
                                     {
                                         lblproc1.Invoke(new MethodInvoker(() =>
                                         {
@@ -186,6 +187,14 @@ namespace SybeFen
                                             }
                                         }
 
+                                        // Without a moved copy the upload would overwrite the
+                                        // current remote copy, so the file waits for the next pass.
+                                        if (version?.IsMoved != true)
+                                        {
+                                            _checkedFiles++;
+                                            continue;
+                                        }
+
                                         // Cleared so nothing carries into the next file's
                                         // iteration.
                                         version = null;
@@ -252,7 +261,7 @@ namespace SybeFen
 
                         // Upload only when size or write time differs from the stored values, or
                         // the file was never backed up.
-                        if (info.LastWriteTime != result.LastModifyDate || info.Length != result.Size || result.IsBackedup == false)
+                        if (info.LastWriteTime.RoundMilliSecond() != result.LastModifyDate || info.Length != result.Size || result.IsBackedup == false)
                         {
                             using (AsyncFtpClient conn = new AsyncFtpClient())
                             {
@@ -261,7 +270,7 @@ namespace SybeFen
 
                                 var progress = new Progress<FtpProgress>(p =>
                                 {
-                                    if ((int)p.Progress == 1)
+                                    if ((int)p.Progress == 100)
                                     {
                                         lblproc1.Invoke(new MethodInvoker(() =>
                                         {
@@ -347,6 +356,12 @@ namespace SybeFen
                                                 version.IsMoved = true;
                                                 _updateVersionFiles.Add(version);
                                             }
+                                        }
+
+                                        if (version?.IsMoved != true)
+                                        {
+                                            _checkedFiles++;
+                                            continue;
                                         }
 
                                         version = null;

@@ -195,7 +195,7 @@ namespace SybeFen
                             // Turns the file's folder into a path relative to the root with
                             // forward slashes. Example: root "C:\Data" and folder "C:\Data\A\B"
                             // give "A/B". A file directly in the root gives "", and the remote
-                            // path then ends in "/".
+                            // path is then the root's own.
                             string relativePath = subPath.Substring(newPath.Length).Replace("\\", "/");
                             if (relativePath.StartsWith("/"))
                             {
@@ -207,7 +207,7 @@ namespace SybeFen
                                 relativePath = relativePath.Substring(0, relativePath.Length - 1);
                             }
 
-                            string newRemotePath = backup.BackedupPath + "/" + relativePath;
+                            string newRemotePath = relativePath == "" ? backup.BackedupPath : backup.BackedupPath + "/" + relativePath;
 
                             var vsFolders = _localSql.ExecuteQueryAndFetchData<VersionedFileData>($"SELECT * FROM {nameof(VersionedFileData)} WHERE FileId={oldRootFile.Id} AND IsRootFile=0");
                             foreach (var vsFile in vsFolders)
@@ -347,8 +347,9 @@ SELECT * FROM FolderTree WHERE IsDeleted=0";
                 var tempTableName = "tempBackupPaths";
 
                 // Each temp table is created and dropped within a single call. Because the names
-                // are fixed, a table left over after a failed call would make the next CREATE
-                // fail.
+                // are fixed, a table left over after a failed call is dropped before the next
+                // CREATE.
+                await _localSql.ExecuteNonQueryAsync("DROP TABLE IF EXISTS " + tempTableName, true);
                 await _localSql.ExecuteNonQueryAsync("CREATE TEMP TABLE " + tempTableName + " (Path TEXT)", true);
                 if (Directory.Exists(backup.Path))
                 {
@@ -440,6 +441,7 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
                 {
                     tempTableName = "tempFilePaths";
 
+                    await _localSql.ExecuteNonQueryAsync("DROP TABLE IF EXISTS " + tempTableName, true);
                     await _localSql.ExecuteNonQueryAsync("CREATE TEMP TABLE " + tempTableName + " (Path TEXT)", true);
 
                     string[] extensions = backup.GetExtensions();
@@ -478,9 +480,9 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
                 string nonExistentFilesQuery = $@"SELECT b.* FROM SubFile b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHERE t.Path IS NULL AND b.RootFolderId={backup.Id} AND b.IsDeleted=0";
                 string existentFilesQuery = $@"SELECT b.* FROM SubFile b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHERE t.Path IS NOT NULL AND b.RootFolderId={backup.Id} AND b.IsDeleted=1";
                 // Picks up files recorded under another root whose path now lies under this root,
-                // either found on disk or matching the root path as a LIKE prefix. These are the
-                // moved files re-linked to this backup below.
-                string oldRootChangeFilesQuery = $@"SELECT b.* FROM SubFile b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHERE (t.Path IS NOT NULL OR b.Path LIKE '{backup.Path?.Replace("'", "''")}%') AND b.RootFolderId!={backup.Id}";
+                // either found on disk or matching the root path plus a separator as a LIKE
+                // prefix. These are the moved files re-linked to this backup below.
+                string oldRootChangeFilesQuery = $@"SELECT b.* FROM SubFile b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHERE (t.Path IS NOT NULL OR b.Path LIKE '{backup.Path?.Replace("'", "''")}{Path.DirectorySeparatorChar}%') AND b.RootFolderId!={backup.Id}";
 
 
                 List<string> newFiles = await _localSql.QueryResults(newFilesQuery);
@@ -535,6 +537,7 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
 
             var tempTableName = "tempDirectories";
 
+            await _localSql.ExecuteNonQueryAsync("DROP TABLE IF EXISTS " + tempTableName, true);
             await _localSql.ExecuteNonQueryAsync("CREATE TEMP TABLE " + tempTableName + " (Path TEXT)", true);
 
 

@@ -26,13 +26,13 @@ namespace SybeFen
             else
                 listViewFolderTrash.Items.Clear();
 
-            // Only returns when both lists are missing; if just one is null, its JArray cast and
-            // ToObject call below will fail.
+            // Only returns when both lists are missing; if just one is missing, its loop below
+            // runs over an empty list.
             if (reqData.folders == null && reqData.files == null)
                 return;
 
             // Klasörleri ekle
-            foreach (var folder in ((JArray)reqData.folders).ToObject<List<Backup>>())
+            foreach (var folder in (reqData.folders as JArray)?.ToObject<List<Backup>>() ?? new List<Backup>())
             {
                 var lvItems = new ListViewItem()
                 {
@@ -59,7 +59,7 @@ namespace SybeFen
             }
 
             // Dosyaları ekle
-            foreach (var file in ((JArray)reqData.files).ToObject<List<SubFile>>())
+            foreach (var file in (reqData.files as JArray)?.ToObject<List<SubFile>>() ?? new List<SubFile>())
             {
                 var lvItems = new ListViewItem()
                 {

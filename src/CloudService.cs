@@ -162,13 +162,16 @@ namespace SybeFen
                     if (!_updateVersionFiles.Any())
                         continue;
 
+                    // Items queued while the request is awaited are not in this batch, so only the
+                    // sent count is removed.
+                    int sentCount = _updateVersionFiles.Count;
                     var response = await Client.ServerReq("VersionFileUpdate", _updateVersionFiles);
                     if (response)
                     {
                         // The queue is cleared only after the server accepts the batch. On failure
                         // the items stay and are sent again next round with anything added
                         // meanwhile.
-                        _updateVersionFiles.RemoveRange(0, _updateVersionFiles.Count);
+                        _updateVersionFiles.RemoveRange(0, sentCount);
                     }
                 }
             })
@@ -409,12 +412,18 @@ namespace SybeFen
                     try
                     {
                         var param = new NameValueCollection { { "skip", skip.ToString() } };
-                        await Client.ServerReq(endpoint, param.ToFormUrlEncodedContent(), (data) =>
+                        var requestSuccess = await Client.ServerReq(endpoint, param.ToFormUrlEncodedContent(), (data) =>
                         {
                             var t = ((JArray)data["backup"]).ToObject<List<T>>();
                             collection.AddRange(t);
                         });
-                        success = true;
+                        // A request that returns false is retried like an exception.
+                        if (requestSuccess) { success = true; }
+                        else
+                        {
+                            await Task.Delay(waitTimeInSeconds * 1000);
+                            waitTimeInSeconds *= 2;
+                        }
                     }
                     catch (Exception ex)
                     {

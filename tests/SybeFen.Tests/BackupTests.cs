@@ -19,11 +19,17 @@ namespace SybeFen.Tests
 
         public BackupTests(MainWindow main) => _main = main;
 
+        private static Backup Row(string where) => MainWindow.Sql.FetchSingle<Backup>($"SELECT * FROM Backup WHERE {where}");
+
         [Fact]
         public async Task BackUpNow_UploadsUnderTheRootIdOnlyWhilePaid()
         {
             string path = _main.Folder("Photos", new Dictionary<string, string> { ["a.jpg"] = "1", ["s/b.jpg"] = "22" });
             Backup root = _main.AddFolder(path);
+            string singlePath = Path.Combine(_main.Folder("Single", new Dictionary<string, string> { ["single.jpg"] = "3" }), "single.jpg");
+            _main.Call("FileOrFolderAdd", singlePath, false);
+            _main.WaitIdle();
+            Backup single = Row($"Path='{singlePath}'");
             try
             {
                 _main.Call("ListRefresh");
@@ -33,11 +39,22 @@ namespace SybeFen.Tests
                 Assert.False(await _ftp.FileExists($"/{root.Id}/Photos/a.jpg"));
 
                 Stand.SignIn(true);
-                _main.BackUp(root);
+                // A backup that fails on the FTP connection leaves the window idle again.
+                Stand.FtpOffline(() =>
+                {
+                    _main.Call("lvCtxMenuItemBackup_Click", null, EventArgs.Empty);
+                    _main.WaitIdle();
+                });
+                _main.BackUp(root, single);
 
                 Assert.True(await _ftp.FileExists($"/{root.Id}/Photos/a.jpg"));
                 Assert.True(await _ftp.FileExists($"/{root.Id}/Photos/s/b.jpg"));
-                Assert.True(MainWindow.Sql.FetchSingle<Backup>($"SELECT * FROM Backup WHERE Id={root.Id}").IsBackedup);
+                Assert.True(Row($"Id={root.Id}").IsBackedup);
+                // An unchanged single file is not uploaded again.
+                DateTime lastBackup = Row($"Id={single.Id}").LastBackup;
+                System.Threading.Thread.Sleep(1100);
+                _main.BackUp(single);
+                Assert.Equal(lastBackup, Row($"Id={single.Id}").LastBackup);
             }
             finally
             {
@@ -71,9 +88,14 @@ namespace SybeFen.Tests
             Stand.SignIn(true);
             _main.BackUp(root);
             File.WriteAllText(Path.Combine(path, "n.txt"), "new text");
+            SubFile file = _main.Files(root).Single();
+            // Without a version slot the current copy is not overwritten.
+            Stand.PortalOffline(() => _main.BackUp(root));
+            string remote = Path.Combine(_main.Root, "remote-n.txt");
+            Assert.True(await _ftp.Download(remote, $"/{root.Id}/Notes/n.txt", new Progress<FluentFTP.FtpProgress>()));
+            Assert.Equal("old", File.ReadAllText(remote));
             _main.BackUp(root);
             Stand.SignIn(false);
-            SubFile file = _main.Files(root).Single();
             MainWindow.WaitFor(() => MainWindow.Sql.CheckIfExists($"SELECT COUNT(*) FROM VersionedFileData WHERE FileId={file.Id} AND IsMoved=1"));
             var version = MainWindow.Sql.FetchSingle<VersionedFileData>($"SELECT * FROM VersionedFileData WHERE FileId={file.Id}");
             Assert.True(await _ftp.FileExists(version.RemotePath));
@@ -88,6 +110,8 @@ namespace SybeFen.Tests
 
             string saved = Path.Combine(_main.DownloadFolder, $"n-{version.VersionName}.txt");
             MainWindow.WaitFor(() => File.Exists(saved) && File.ReadAllText(saved) == "old");
+            // The finished download (100 percent) leaves the bar full.
+            MainWindow.WaitFor(() => _main.Ui(() => _main.Control<ProgressBar>("progressFtpBackup").Value) == 100);
             _main.Call("tsBtnBack_Click", null, EventArgs.Empty);
         }
     }

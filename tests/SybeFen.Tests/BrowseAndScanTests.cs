@@ -60,6 +60,8 @@ namespace SybeFen.Tests
             File.Delete(Path.Combine(path, "gone.txt"));
             Directory.CreateDirectory(Path.Combine(path, "new"));
             File.WriteAllText(Path.Combine(path, "new", "fresh.txt"), "f");
+            // A temp table that a failed earlier scan left behind does not stop this one.
+            MainWindow.Sql.ExecuteNonQueryAsync("CREATE TEMP TABLE tempBackupPaths (Path TEXT)", true).Wait();
 
             _main.Call("DoWorkAsync", new object[] { null });
             MainWindow.WaitFor(() => ((SemaphoreSlim)_main.Get("_semaphore")).CurrentCount == 1 && !(bool)_main.Get("_isSubControl"), 120);
@@ -80,6 +82,14 @@ namespace SybeFen.Tests
             Assert.Equal(root.Id, file.RootFolderId);
             Assert.Equal("/Outer/Inner/i.txt", file.BackedupPath);
             Assert.NotEqual(inner.Id, file.RootFolderId);
+
+            // A sibling root whose path only starts with the new root's path text keeps its files.
+            string sibling = _main.Folder("Sib2", new Dictionary<string, string> { ["s.txt"] = "s" });
+            Backup siblingRoot = _main.AddFolder(sibling);
+            string near = sibling.Substring(0, sibling.Length - 1);
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(near).FullName, "t.txt"), "t");
+            _main.AddFolder(near);
+            Assert.Equal(new[] { "/Sib2/s.txt" }, _main.Files(siblingRoot).Select(f => f.BackedupPath));
         }
     }
 }

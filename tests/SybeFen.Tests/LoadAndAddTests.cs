@@ -22,6 +22,17 @@ namespace SybeFen.Tests
             Assert.NotEmpty(_main.Ui(() => _main.Control<ListView>("listViewActions").Items.Cast<ListViewItem>().ToList()));
             Assert.True(Directory.Exists((string)_main.Get("_defaultDownloadPath")));
             MainWindow.WaitFor(() => _main.Ui(() => _main.Form.Text).Contains("Depolama:"));
+
+            // A count request that fails is no mismatch: the local rows stay and are listed.
+            _main.AddFolder(_main.Folder("Offline", new Dictionary<string, string> { ["o.txt"] = "o" }));
+            long rows = MainWindow.Sql.GetSumOfSize("SELECT COUNT(*) FROM Backup");
+            _main.Set("_refreshControl", true);
+            Stand.PortalOffline(() =>
+            {
+                _main.Call("GetBackupData", false, false, false);
+                MainWindow.WaitFor(() => _main.Items("listViewFolders").Contains("Offline"));
+            });
+            Assert.Equal(rows, MainWindow.Sql.GetSumOfSize("SELECT COUNT(*) FROM Backup"));
         }
 
         [Fact]

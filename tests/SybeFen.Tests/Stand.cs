@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Specialized;
 using System.Net.Http;
 using System.Reflection;
+using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SybeFen.Functions;
+using SybeFen.Models;
 using SybeFen.Models.Dtos;
 using Xunit;
 
@@ -33,5 +37,33 @@ namespace SybeFen.Tests
 
         public static void Static(string name, object value) =>
             typeof(CloudService).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+
+        /// <summary>
+        /// Runs the action while the main window's portal requests fail as in a network failure:
+        /// its client is pointed at a closed port.
+        /// </summary>
+        public static void PortalOffline(Action action)
+        {
+            object client = typeof(CloudService).GetField("Client", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            FieldInfo basePath = typeof(ServerClient).GetField("_basePath", BindingFlags.NonPublic | BindingFlags.Instance);
+            object held = basePath.GetValue(client);
+            basePath.SetValue(client, "http://127.0.0.1:9/Server/");
+            try { action(); }
+            finally { basePath.SetValue(client, held); }
+        }
+
+        /// <summary>
+        /// Runs the action while FTP connections fail: the token names a host where no FTP server
+        /// listens.
+        /// </summary>
+        public static void FtpOffline(Action action)
+        {
+            string held = AuthData.Token;
+            JObject token = JObject.Parse(BaseEncHelper.Decode());
+            token["FtpHost"] = "127.0.0.2";
+            AuthData.Token = Convert.ToBase64String(Encoding.UTF8.GetBytes(token.ToString()));
+            try { action(); }
+            finally { AuthData.Token = held; }
+        }
     }
 }

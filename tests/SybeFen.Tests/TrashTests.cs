@@ -92,6 +92,15 @@ namespace SybeFen.Tests
             // Ten days later the removal is due.
             foreach (string table in new[] { "Backup", "SubFile" })
                 await MainWindow.Sql.ExecuteNonQueryAsync($"UPDATE {table} SET CompletelyRemovedDate='2000-01-01 00:00:00' WHERE CompletelyRemoved=1");
+            // A trashed single file due fifteen days after a deletion date it lacks is not due.
+            string single = Path.Combine(_main.Folder("Undated", new Dictionary<string, string> { ["u.txt"] = "u" }), "u.txt");
+            _main.Call("FileOrFolderAdd", single, false);
+            _main.WaitIdle();
+            Backup undated = MainWindow.Sql.FetchSingle<Backup>($"SELECT * FROM Backup WHERE Path='{single}'");
+            undated.IsBackedup = undated.IsDeleted = true;
+            undated.DeletePeriodType = Functions.Enums.DeletePeriodType.FifteenDayLater;
+            undated.DeletionDate = null;
+            MainWindow.Sql.InsertOrUpdateData(new List<Backup> { undated });
 
             _main.Call("ProcessDeleteDataControl", System.Threading.CancellationToken.None);
 
@@ -103,22 +112,27 @@ namespace SybeFen.Tests
             Assert.False(MainWindow.Sql.CheckIfExists($"SELECT COUNT(*) FROM Backup WHERE Path LIKE '{root.Path}/%'"));
             Assert.NotNull(Row(other));
             Assert.Single(_main.Files(other));
+            Assert.NotNull(Row(undated));
         }
 
         [Fact]
         public void Restore_BringsFilesBackToTheirPlaceAndRestoreAndDownloadAlsoSavesACopy()
         {
-            Backup[] roots = BackedUp("Back1", "Back2");
+            Backup[] roots = BackedUp("Back1", "Stale", "Back2");
             Remove(roots);
             foreach (SubFile file in roots.SelectMany(_main.Files))
                 File.Delete(file.Path);
+            Backup stale = roots[1];
+            roots = new[] { roots[0], roots[2] };
 
             _main.Select("listViewFolderTrash", roots[0]);
             _main.Post("trashBtnRestore_Click", null, EventArgs.Empty);
             _main.Answer();
             MainWindow.WaitFor(() => File.Exists(Path.Combine(roots[0].Path, "d", "Back1-2.txt")) && !(bool)_main.Get("_isSubControl"));
 
-            _main.Select("listViewFolderTrash", roots[1]);
+            // A listed item whose row is gone is skipped and the next one still restored.
+            _main.Select("listViewFolderTrash", stale, roots[1]);
+            MainWindow.Sql.ExecuteNonQueryAsync($"DELETE FROM Backup WHERE Id={stale.Id}").Wait();
             _main.Post("trashBtnRestoreAndDownload_Click", null, EventArgs.Empty);
             _main.Answer();
             MainWindow.WaitFor(() => File.Exists(Path.Combine(roots[1].Path, "Back2.txt")) && !(bool)_main.Get("_isSubControl"));
