@@ -47,10 +47,12 @@ namespace SybeFen
 			// selected.
 			var item = (BaseData)listViewFolders.SelectedItems[0].Tag;
 			
-			// Open Folder is enabled only for items that carry a tooltip; otherwise it keeps its
-			// earlier state.
+			// Open Folder is enabled only for folder items that carry a tooltip; otherwise it is
+			// disabled.
 			if (!string.IsNullOrEmpty(listViewFolders.SelectedItems[0].ToolTipText))
 				lvCtxMenuItemOpenFolder.Enabled = item.CheckDirectory;
+			else
+				lvCtxMenuItemOpenFolder.Enabled = false;
 			
 			// While other operations are running, every action but Open Folder is blocked and the
 			// tooltips explain why.
@@ -68,6 +70,10 @@ namespace SybeFen
 				return;
 			}
 			
+			// The busy tooltips from an earlier opening are cleared once operations are over.
+			lvCtxMenuItemAyar.ToolTipText = "";
+			lvCtxMenuItemBackup.ToolTipText = "";
+			lvCtxMenuItemDownload.ToolTipText = "";
 			lvCtxMenuItemDownload.Enabled = item.IsBackedup;
 				
 			// An empty folder history means the view is at the root list, the only level where

@@ -32,7 +32,7 @@ namespace SybeFen
             if (!_isBackupWork && await Client.IsWorkedFtp() && !bgSubFileWork.IsBusy && _networkStatus)
             {
                 // This flag stops a second run from starting while this one is awaiting. It is
-                // cleared only at the end of this block, so an exception part-way through leaves
+                // cleared in the finally below, so an exception part-way through does not leave
                 // it set.
                 _isBackupWork = true;
                 NameValueCollection param = new NameValueCollection();
@@ -41,6 +41,8 @@ namespace SybeFen
                 // Each requested item is matched again against AllBackupData by both Path and Id,
                 // so the loop works on the cached instance that the callbacks below change. Single
                 // throws if there is no match or more than one match.
+                try
+                {
                 foreach (var backupData in backups.Select(item => AllBackupData.Single(x => x.Path == item.Path && x.Id == item.Id)))
                 {
                     if (backupData.CheckDirectory)
@@ -71,7 +73,7 @@ namespace SybeFen
                                     param.Add("Name", subFile.Name);
                                     param.Add("LastModifyDate", subFile.FileInfo().LastWriteTime.ToString(CultureInfo.CurrentCulture));
                                     param.Add("Size", subFile.FileInfo().Length.ToString());
-                                    param.Add("folderId", subFile.Id.ToString());
+                                    param.Add("folderId", subFile.FolderId.ToString());
 
                                     // This callback runs only when the server accepts the request.
                                     // It copies the current disk size and write time into the
@@ -88,7 +90,7 @@ namespace SybeFen
                                         // state markers the tree view uses after a
                                         // re-registration.
                                         subFile.Icon = 3;
-                                        subFile.FolderId = backupData.Id;
+                                        subFile.RootFolderId = backupData.Id;
 
                                         backupData.IsDeleted = false;
                                         backupData.CompletelyRemoved = false;
@@ -103,10 +105,9 @@ namespace SybeFen
                                 {
                                     var progress = new Progress<FtpProgress>(p =>
                                     {
-                                        // A progress value of exactly 1 resets the labels and the
-                                        // bar instead of showing the transfer. The cast truncates,
-                                        // so any value from 1.0 up to just under 2 counts as 1.
-                                        if ((int)p.Progress == 1)
+                                        // Progress is a percentage; at 100 the transfer is done and
+                                        // the labels and the bar are reset instead of showing it.
+                                        if ((int)p.Progress == 100)
                                         {
                                             lblproc1.Text = @"/__________ --> /__________";
                                             lblproc2.Text = @"00 MB - 00 MB/s - --:--:--";
@@ -344,7 +345,7 @@ namespace SybeFen
                                             existsFile.CompletelyRemoved = false;
                                             existsFile.CompletelyRemovedDate = null;
                                             existsFile.Icon = 3;
-                                            existsFile.FolderId = backupData.Id;
+                                            existsFile.FolderId = subData.Id;
 
                                             backupData.IsDeleted = false;
                                             backupData.CompletelyRemoved = false;
@@ -357,7 +358,7 @@ namespace SybeFen
                                     {
                                         var progress = new Progress<FtpProgress>(p =>
                                         {
-                                            if ((int)p.Progress == 1)
+                                            if ((int)p.Progress == 100)
                                             {
                                                 lblproc1.Text = @"/__________ --> /__________";
                                                 lblproc2.Text = @"00 MB - 00 MB/s - --:--:--";
@@ -478,12 +479,12 @@ namespace SybeFen
                                 param.Add("FileAttribute", FileAttributes.Archive.ToString());
                                 param.Add("folderId", backupData.Id.ToString());
 
-                                // This callback keeps the server's record in a local variable but
-                                // does not add it to AllFileData. The file is added to the cache
-                                // on a later refresh.
+                                // This callback keeps the server's record and adds it to
+                                // AllFileData, so later passes find the file.
                                 await Client.ServerReq("FileExists", param.ToFormUrlEncodedContent(), o =>
                                 {
                                     existsFile = ((JObject)o.file).ToObject<SubFile>();
+                                    AllFileData.Add(existsFile);
                                     _refreshControl = false;
                                 });
                             }
@@ -519,7 +520,7 @@ namespace SybeFen
                             {
                                 var progress = new Progress<FtpProgress>(p =>
                                 {
-                                    if ((int)p.Progress == 1)
+                                    if ((int)p.Progress == 100)
                                     {
                                         lblproc1.Text = @"/__________ --> /__________";
                                         lblproc2.Text = @"00 MB - 00 MB/s - --:--:--";
@@ -570,10 +571,10 @@ namespace SybeFen
                                             else param.Add("isVsFile", false.ToString());
                                         }
                                         else param.Add("isVsFile", false.ToString());
-                                        // This check tests the folder's IsBackedup flag, not the
-                                        // file's, while the period itself is read from the file's
-                                        // LastBackup.
-                                        if (!isVsFile && backupData.IsBackedup)
+                                        // A file backed up before and not being versioned is
+                                        // uploaded again only when its period has elapsed since
+                                        // its LastBackup.
+                                        if (!isVsFile && fileData.IsBackedup)
                                         {
                                             if (!CheckPeriodAsync(backupData.BackupPeriodId, fileData.LastBackup)) break;
                                         }
@@ -627,7 +628,7 @@ namespace SybeFen
                         {
                             var progress = new Progress<FtpProgress>(p =>
                             {
-                                if ((int)p.Progress == 1)
+                                if ((int)p.Progress == 100)
                                 {
                                     lblproc1.Text = @"/__________ --> /__________";
                                     lblproc2.Text = @"00 MB - 00 MB/s - --:--:--";
@@ -702,11 +703,15 @@ namespace SybeFen
                         }
                     }
                 }
+                }
+                finally
+                {
+                    // The flag is reset after every item is processed, or when one throws.
+                    _isBackupWork = false;
+                }
 
-                // The flag is reset and the progress display cleared only after every item is
-                // processed. Setting _refreshControl to true lets the view reload the cached
-                // lists.
-                _isBackupWork = false;
+                // The progress display is cleared only after every item is processed. Setting
+                // _refreshControl to true lets the view reload the cached lists.
                 lblproc1.Text = @"/__________ --> /__________";
                 lblproc2.Text = @"00 MB - 00 MB/s - --:--:--";
                 progressFtpBackup.Value = 0;

@@ -38,10 +38,12 @@ namespace SybeFen
             {
                 int deleteCount = 0;
 
-                // The main timer shows the busy picture while this flag is set. It is cleared only
-                // at the end of the success path.
+                // The main timer shows the busy picture while this flag is set. It is cleared in
+                // the finally below, also when the connect or a call throws.
                 _isBackupWork = true;
 
+                try
+                {
                 using (var conn = new AsyncFtpClient())
                 {
                     FtpConfig.ConfigureConnection(conn);
@@ -109,8 +111,11 @@ namespace SybeFen
                     // not stop this method.
                     Client.SetLog(Enums.LogType.Delete, $"{deleteCount} Adet Data Silindi!");
                 }
-
-                _isBackupWork = false;
+                }
+                finally
+                {
+                    _isBackupWork = false;
+                }
             }
         }
 
@@ -512,8 +517,9 @@ namespace SybeFen
                 _ = Task.Run(() =>
                     FileWatcherSubFolderFilesControl(subFolder.DirectoryInfo().GetFiles(), backupTypes,
                         changeType, isBackup));
-                _ = Task.Run(() => FileWatcherSubFolderControl(subFolder.Path, backupTypes,
-                    changeType, isBackup));
+                foreach (DirectoryInfo subDirectory in subFolder.DirectoryInfo().GetDirectories())
+                    _ = Task.Run(() => FileWatcherSubFolderControl(subDirectory.FullName, backupTypes,
+                        changeType, isBackup));
             }
 
             Client.SetLog(Enums.LogType.Info, $"Dosya/Klasor {changeType} --> {path}");
@@ -579,7 +585,10 @@ namespace SybeFen
                             {
                                 data = subFileData.Backup;
                                 SubFile subfile = subFileData.SubFile;
-                                if (subfile != null)
+                                // In this branch the file is already listed; the server's
+                                // record is added only when no entry has its path.
+                                if (subfile != null && !AllFileData.Any(sub =>
+                                        sub.Path.Equals(subfile.Path, StringComparison.OrdinalIgnoreCase)))
                                 {
                                     AllFileData.Add(subfile);
                                 }

@@ -103,12 +103,13 @@ public partial class CloudService : Form
             {
                 #region ADD TO SQLITE
 
-                // A trailing % makes this a prefix match: any earlier root backup lying under the
-                // chosen folder counts. If one is found, the new root is marked as already backed
-                // up and its older roots are moved under it.
+                // The separator and a trailing % match the folders under the chosen one: any
+                // earlier root backup lying under it counts, a sibling whose name only starts the
+                // same does not. If one is found, the new root is marked as already backed up and
+                // its older roots are moved under it.
                 var anySubData = _localSql.CheckIfExists("SELECT COUNT(*) FROM Backup WHERE Path LIKE '" +
                                                          directoryInfo.FullName.Replace("'", "''") +
-                                                         "%' AND UstId=0 AND IsBackedup=1");
+                                                         Path.DirectorySeparatorChar + "%' AND UstId=0 AND IsBackedup=1");
                 var root = new Backup
                 {
                     LastModifyDate = Helper.RoundMilliSecond(directoryInfo.LastWriteTime),
@@ -132,36 +133,48 @@ public partial class CloudService : Form
                     return;
                 }
 
-                #region CheckAnySubData
-
-                // Check For Any SubData and if Targeted to New Backup Data (SUB DATA MOVE STARTED) 
-                await CheckAnySubDataAndMove(responseBackup, anySubData);
-
-                #endregion
-
-                #region SaveDataToLocal
-
-                // Stores the server's copy, which carries the Id used later to build remote paths
-                // and exclude the root.
-                _localSql.InsertOrUpdateData([responseBackup]);
-
-                #endregion
-
-                // Backup Alındığı İçin Data Leri Dosya Var Mı Yok İse insert yoksa update yap
-                var task = Task.Run(async () =>
+                try
                 {
-                    // Runs off the UI thread because the recursive scan and batched uploads can
-                    // take long. Since ProcessDataControl runs inside the same task, it starts
-                    // only after new folder data is synced.
-                    var backups = await ProcessDirectory(responseBackup);
-                    //Fetch New Backup Datas
-                    await FetchNewBackupData(backups);
-                    // Backup Alındığı İçin Backup varsa IsBackedup true yap yok ise dosya sahi mi yani var mı diye bakıp durumlarını güncelle
-                    await ProcessDataControl();
-                });
-                // Awaited so the guard stays set until directory scan, server sync and data
-                // control have all finished.
-                await Task.WhenAll(task);
+                    #region CheckAnySubData
+
+                    // Check For Any SubData and if Targeted to New Backup Data (SUB DATA MOVE STARTED) 
+                    await CheckAnySubDataAndMove(responseBackup, anySubData);
+
+                    #endregion
+
+                    #region SaveDataToLocal
+
+                    // Stores the server's copy, which carries the Id used later to build remote paths
+                    // and exclude the root.
+                    _localSql.InsertOrUpdateData([responseBackup]);
+
+                    #endregion
+
+                    // Backup Alındığı İçin Data Leri Dosya Var Mı Yok İse insert yoksa update yap
+                    var task = Task.Run(async () =>
+                    {
+                        // Runs off the UI thread because the recursive scan and batched uploads can
+                        // take long. Since ProcessDataControl runs inside the same task, it starts
+                        // only after new folder data is synced.
+                        var backups = await ProcessDirectory(responseBackup);
+                        //Fetch New Backup Datas
+                        await FetchNewBackupData(backups);
+                        // Backup Alındığı İçin Backup varsa IsBackedup true yap yok ise dosya sahi mi yani var mı diye bakıp durumlarını güncelle
+                        await ProcessDataControl();
+                    });
+                    // Awaited so the guard stays set until directory scan, server sync and data
+                    // control have all finished.
+                    await Task.WhenAll(task);
+                }
+                catch (Exception ex)
+                {
+                    // An FTP or file system failure while moving older roots or scanning the
+                    // folder is reported; the guard is reset below.
+                    var eMessage5 = Helper.GetExceptionInner(ex);
+                    Client.SetLog(Enums.LogType.Error, "Klasor eklemede hata oluştu! (" + eMessage5 + ")", true);
+                    MessageBox.Show($@"Beklenmeyen bir hata oluştu: {eMessage5}", @"Hata", MessageBoxButtons.OK,
+                        MessageBoxIcon.Stop);
+                }
 
                 #endregion
             }
@@ -236,7 +249,7 @@ public partial class CloudService : Form
         }
 
         // Reached after every non-returning branch, including the "not found" messages and the
-        // caught file error.
+        // caught file and folder errors.
         _isSubControl = false;
     }
 
@@ -246,7 +259,7 @@ public partial class CloudService : Form
         if (!anySubData) return;
         var subDatas = _localSql.ExecuteQueryAndFetchData<Backup>(
             "SELECT * FROM Backup WHERE Path LIKE '" + newBackup.Path?.Replace("'", "''") +
-            "%' AND UstId=0 AND IsBackedup=1");
+            Path.DirectorySeparatorChar + "%' AND UstId=0 AND IsBackedup=1");
         using var conn = new AsyncFtpClient();
         FtpConfig.ConfigureConnection(conn);
         await conn.Connect(token);
@@ -456,12 +469,12 @@ public partial class CloudService : Form
             {
                 #region Local Backup
 
-                // When any item in the batch has this type, every Id in the batch is used in the
-                // delete, not only the items of this type.
+                // When any item in the batch has this type, only the Ids of the items of this
+                // type are used in the delete.
                 if (batch.Any(b => b.DeleteDataType == Enums.DeleteDataType.BackupData))
                 {
                     var query = $"DELETE FROM Backup WHERE Id IN ({string.Join(", ",
-                        batch.Select(b => $"'{b.Id}'"))})";
+                        batch.Where(b => b.DeleteDataType == Enums.DeleteDataType.BackupData).Select(b => $"'{b.Id}'"))})";
 
                     await _localSql.ExecuteNonQueryAsync(query, true);
                 }
@@ -473,7 +486,7 @@ public partial class CloudService : Form
                 if (batch.Any(b => b.DeleteDataType == Enums.DeleteDataType.SubFile))
                 {
                     var query = $"DELETE FROM SubFile WHERE Id IN ({string.Join(", ",
-                        batch.Select(b => $"'{b.Id}'"))})";
+                        batch.Where(b => b.DeleteDataType == Enums.DeleteDataType.SubFile).Select(b => $"'{b.Id}'"))})";
 
                     await _localSql.ExecuteNonQueryAsync(query, true);
                 }
@@ -487,7 +500,7 @@ public partial class CloudService : Form
                 if (batch.Any(b => b.DeleteDataType == Enums.DeleteDataType.Folder))
                 {
                     var query = $"DELETE FROM Backup WHERE Id IN ({string.Join(", ",
-                        batch.Select(b => $"'{b.Id}'"))})";
+                        batch.Where(b => b.DeleteDataType == Enums.DeleteDataType.Folder).Select(b => $"'{b.Id}'"))})";
 
                     await _localSql.ExecuteNonQueryAsync(query, true);
                 }
@@ -499,7 +512,7 @@ public partial class CloudService : Form
                 if (batch.Any(b => b.DeleteDataType == Enums.DeleteDataType.VersionFile))
                 {
                     var query = $"DELETE FROM VersionedFileData WHERE Id IN ({string.Join(", ",
-                        batch.Select(b => $"'{b.Id}'"))})";
+                        batch.Where(b => b.DeleteDataType == Enums.DeleteDataType.VersionFile).Select(b => $"'{b.Id}'"))})";
 
                     await _localSql.ExecuteNonQueryAsync(query, true);
                 }
@@ -520,7 +533,7 @@ public partial class CloudService : Form
         // directories now on disk, so the list can hold the same path twice.
         var alreadyHaveBackupDatas =
             await _localSql.QueryResults(
-                $"SELECT Path FROM {nameof(Backup)} WHERE Path LIKE '{root.Path.Replace("'", "''")}%' AND Id!={root.Id}");
+                $"SELECT Path FROM {nameof(Backup)} WHERE Path LIKE '{root.Path.Replace("'", "''")}{Path.DirectorySeparatorChar}%' AND Id!={root.Id}");
         
         alreadyHaveBackupDatas.AddRange(directories);
         var backups = NewBackupData(alreadyHaveBackupDatas.ToArray(), root);

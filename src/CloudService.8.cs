@@ -47,9 +47,8 @@ namespace SybeFen
                 foreach (FileInfo fileInfo in uzantisiOlanKayitsizlar)
                 {
                     // Gives the folder chain below the backup root, e.g. root C:\B and file
-                    // C:\B\x\y\f.txt give ["x","y"]; a file directly in the root gives a single
-                    // entry equal to the full path, since the "root\" prefix is not found.
-                    string[] directories = fileInfo.Directory.FullName.Replace(backup.Path + "\\", "").Replace("\\\\", "\\").Split('\\');
+                    // C:\B\x\y\f.txt give ["x","y"]; a file directly in the root gives no entry.
+                    string[] directories = fileInfo.DirectoryName.Equals(backup.Path, StringComparison.OrdinalIgnoreCase) ? new string[0] : fileInfo.Directory.FullName.Replace(backup.Path + "\\", "").Replace("\\\\", "\\").Split('\\');
                     for (int i = 0; i < directories.Length; i++)
                     {
                         string currentPath = string.Join("\\", directories, 0, i + 1);
@@ -134,9 +133,9 @@ namespace SybeFen
                     }
                 }
 
-                // Descending UstId processes deeper-registered folders first; Contains is a
-                // case-sensitive substring match, not a prefix check.
-                List<Backup> backups = AllBackupData.Where(b => b.Path.Contains(backup.Path) && b.UstId > 0 && b.CheckDirectory && !b.IsBackedup).OrderByDescending(b => b.UstId).ToList();
+                // Descending UstId processes deeper-registered folders first; only folders under
+                // this backup's path are taken.
+                List<Backup> backups = AllBackupData.Where(b => b.Path.StartsWith(backup.Path + Path.DirectorySeparatorChar) && b.UstId > 0 && b.CheckDirectory && !b.IsBackedup).OrderByDescending(b => b.UstId).ToList();
                 // Only folders with no child folders and no files are handled; the filter is
                 // re-evaluated lazily while AllBackupData is modified in the loop.
                 foreach (Backup folder in backups.Where(folder => !AllBackupData.Any(b => b.UstId.Equals(folder.Id)) && !AllFileData.Any(f => f.FolderId.Equals(folder.Id))))

@@ -72,7 +72,7 @@ public partial class CloudService : Form
                             CreateWatcherForFolder(item.Path, "*" + extension);
 
                         await ControlBackupWithExtension(item);
-                        break;
+                        continue;
                     }
 
                     CreateWatcherForFolder(item.Path, "*.*");
@@ -282,6 +282,7 @@ public partial class CloudService : Form
                             await Client.ServerReq("FileExists", param.ToFormUrlEncodedContent(), o =>
                             {
                                 mainStaticFile = ((JObject)((dynamic)o).file).ToObject<SubFile>();
+                                AllFileData.Add(mainStaticFile);
                                 _refreshControl = false;
                             });
                         }

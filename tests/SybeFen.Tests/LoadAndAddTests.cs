@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
+using SybeFen.Functions;
 using SybeFen.Models;
 using Xunit;
 
@@ -42,6 +45,34 @@ namespace SybeFen.Tests
             _main.Post("FileOrFolderAdd", path, true);
             Assert.Contains("zaten var", _main.Answer());
             Assert.Equal(1, MainWindow.Sql.GetSumOfSize($"SELECT COUNT(*) FROM Backup WHERE Path='{path}'"));
+
+            // A sibling whose name is a prefix of a backed-up root is a root of its own; the
+            // backed-up root keeps its folders and remote files.
+            Stand.SignIn(true);
+            _main.BackUp(root);
+            Stand.SignIn(false);
+            string dat = path.Substring(0, path.Length - 1);
+            Directory.CreateDirectory(dat);
+            File.WriteAllText(Path.Combine(dat, "p.txt"), "p");
+            Backup sibling = _main.AddFolder(dat);
+            Assert.False(sibling.IsBackedup);
+            Assert.False(MainWindow.Sql.CheckIfExists($"SELECT COUNT(*) FROM Backup WHERE UstId={sibling.Id}"));
+            Assert.True(new FtpHelper().FileExists($"/{root.Id}/Data/x.txt").Result);
+
+            // With the FTP server out of reach, adding the folder that holds the backed-up root
+            // reports the error and leaves adding free.
+            string token = AuthData.Token;
+            AuthData.Token = Convert.ToBase64String(Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(Convert.FromBase64String(token)).Replace("127.0.0.1", "127.0.0.2")));
+            try
+            {
+                _main.Post("FileOrFolderAdd", Path.GetDirectoryName(path), true);
+                Assert.Contains("hata", _main.Answer());
+                _main.WaitIdle();
+            }
+            finally
+            {
+                AuthData.Token = token;
+            }
         }
 
         [Fact]

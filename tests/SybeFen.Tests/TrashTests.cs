@@ -92,6 +92,9 @@ namespace SybeFen.Tests
             // Ten days later the removal is due.
             foreach (string table in new[] { "Backup", "SubFile" })
                 await MainWindow.Sql.ExecuteNonQueryAsync($"UPDATE {table} SET CompletelyRemovedDate='2000-01-01 00:00:00' WHERE CompletelyRemoved=1");
+            // Rows of other roots that share an Id with a removed row of the other table stay.
+            var shared = MainWindow.Sql.ExecuteQueryAndFetchData<Backup>($"SELECT * FROM Backup WHERE Id IN (SELECT Id FROM SubFile WHERE RootFolderId={root.Id}) AND Path NOT LIKE '{root.Path}%'");
+            var sharedFiles = MainWindow.Sql.ExecuteQueryAndFetchData<SubFile>($"SELECT * FROM SubFile WHERE Id IN (SELECT Id FROM Backup WHERE Path LIKE '{root.Path}%') AND RootFolderId!={root.Id}");
 
             _main.Call("ProcessDeleteDataControl", System.Threading.CancellationToken.None);
 
@@ -103,6 +106,8 @@ namespace SybeFen.Tests
             Assert.False(MainWindow.Sql.CheckIfExists($"SELECT COUNT(*) FROM Backup WHERE Path LIKE '{root.Path}/%'"));
             Assert.NotNull(Row(other));
             Assert.Single(_main.Files(other));
+            Assert.All(shared, b => Assert.NotNull(Row(b)));
+            Assert.All(sharedFiles, f => Assert.True(MainWindow.Sql.CheckIfExists($"SELECT COUNT(*) FROM SubFile WHERE Id={f.Id}")));
         }
 
         [Fact]
