@@ -82,14 +82,6 @@ namespace SybeFen.Tests
             Assert.Equal(root.Id, file.RootFolderId);
             Assert.Equal("/Outer/Inner/i.txt", file.BackedupPath);
             Assert.NotEqual(inner.Id, file.RootFolderId);
-
-            // A sibling root whose path only starts with the new root's path text keeps its files.
-            string sibling = _main.Folder("Sib2", new Dictionary<string, string> { ["s.txt"] = "s" });
-            Backup siblingRoot = _main.AddFolder(sibling);
-            string near = sibling.Substring(0, sibling.Length - 1);
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(near).FullName, "t.txt"), "t");
-            _main.AddFolder(near);
-            Assert.Equal(new[] { "/Sib2/s.txt" }, _main.Files(siblingRoot).Select(f => f.BackedupPath));
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using SybeFen.Functions;
 using SybeFen.Models;
 using Xunit;
 
@@ -53,6 +54,29 @@ namespace SybeFen.Tests
             _main.Post("FileOrFolderAdd", path, true);
             Assert.Contains("zaten var", _main.Answer());
             Assert.Equal(1, MainWindow.Sql.GetSumOfSize($"SELECT COUNT(*) FROM Backup WHERE Path='{path}'"));
+
+            // A sibling whose name is a prefix of a backed-up root is a root of its own; the
+            // backed-up root keeps its folders and remote files.
+            Stand.SignIn(true);
+            _main.BackUp(root);
+            Stand.SignIn(false);
+            string dat = path.Substring(0, path.Length - 1);
+            Directory.CreateDirectory(dat);
+            File.WriteAllText(Path.Combine(dat, "p.txt"), "p");
+            Backup sibling = _main.AddFolder(dat);
+            Assert.False(sibling.IsBackedup);
+            Assert.False(MainWindow.Sql.CheckIfExists($"SELECT COUNT(*) FROM Backup WHERE UstId={sibling.Id}"));
+            Assert.Equal(files.Select(f => f.Id), _main.Files(root).Select(f => f.Id));
+            Assert.True(new FtpHelper().FileExists($"/{root.Id}/Data/x.txt").Result);
+
+            // With the FTP server out of reach, adding the folder that holds the backed-up root
+            // reports the error and leaves adding free.
+            Stand.FtpOffline(() =>
+            {
+                _main.Post("FileOrFolderAdd", Path.GetDirectoryName(path), true);
+                Assert.Contains("hata", _main.Answer());
+                _main.WaitIdle();
+            });
         }
 
         [Fact]
