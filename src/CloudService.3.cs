@@ -35,9 +35,9 @@ namespace SybeFen
                         var extensions = result.GetExtensions();
 
                         // With BackupWithExtension 0 every file in the tree is taken; otherwise
-                        // only files whose extension exactly equals one of the configured ones.
+                        // only files whose extension equals one of the configured ones, in any case.
                         // Write times are rounded so they match the stored LastModifyDate values.
-                        var files = result.BackupWithExtension == 0 ? result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList() : result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Where(file => extensions.Any(e => file.Extension.Equals(e))).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList();
+                        var files = result.BackupWithExtension == 0 ? result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList() : result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Where(file => extensions.Any(e => file.Extension.Equals(e, StringComparison.OrdinalIgnoreCase))).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList();
 
                         var dbFiles = new List<SubFile> { };
 

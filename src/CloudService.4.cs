@@ -456,9 +456,8 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
                         }
                         else
                         {
-                            // The extension match is case-sensitive and exact, so ".JPG" is not
-                            // matched by ".jpg".
-                            allFiles = Directory.GetFiles(backup.Path, "*", SearchOption.AllDirectories).Where(file => extensions.Any(e => Path.GetExtension(file).Equals(e))).ToArray();
+                            // The extension match ignores case, so ".JPG" is matched by ".jpg".
+                            allFiles = Directory.GetFiles(backup.Path, "*", SearchOption.AllDirectories).Where(file => extensions.Any(e => Path.GetExtension(file).Equals(e, StringComparison.OrdinalIgnoreCase))).ToArray();
                         }
 
                         var batches = allFiles.Select((item, index) => new { item, index })

@@ -33,9 +33,9 @@ namespace SybeFen
                 Backup backup = AllBackupData.Single(b => b.Id == item.Id);
                 string[] extensions = backup.GetExtensions();
 
-                // Extension matching is case-sensitive and exact, so ".TXT" does not match ".txt";
+                // Extension matching ignores case, so ".TXT" matches ".txt";
                 // the query is lazy and re-enumerates the disk each time files is read below.
-                IEnumerable<FileInfo> files = backup.DirectoryInfo().GetFiles("*.*", SearchOption.AllDirectories).Where(file => extensions.Any(e => file.Extension.Equals(e)));
+                IEnumerable<FileInfo> files = backup.DirectoryInfo().GetFiles("*.*", SearchOption.AllDirectories).Where(file => extensions.Any(e => file.Extension.Equals(e, StringComparison.OrdinalIgnoreCase)));
 
                 // Active records of this backup whose path is no longer among the matching files
                 // on disk, whether the file was removed or its extension is no longer selected.
