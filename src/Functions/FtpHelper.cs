@@ -103,10 +103,11 @@ namespace SybeFen.Functions
                     // The fallback of 0 means an empty remote file and an unreadable size both
                     // take the next branch.
                     long remoteSize = await conn.GetFileSize(remotePath, 0, _token);
-                    // This branch uploads without changing the storage counter.
+                    // An empty remote file is sent in full, so the counter grows by the local length.
                     if (remoteSize == 0)
                     {
                         await conn.UploadFile(localPath, remotePath, existsMode: FtpRemoteExists.Resume, createRemoteDir: false, progress: progress, token: _token);
+                        Models.AuthData.TotalDocumentStorageSize += fileInfo.Length;
                         return true;
                     }
                     // When the remote size already equals the local length, Resume mode leaves it
@@ -191,9 +192,11 @@ namespace SybeFen.Functions
                 if (!CloudService.CheckStorage(fileInfo.Length)) return false;
                 // Append mode adds to whatever is already on the server, so an existing remote
                 // file is removed first. Otherwise the new chunks would land after the old
-                // content.
+                // content. Its size is taken off the storage counter once the new file is sent.
+                long remoteSize = 0;
                 if (await conn.FileExists(remotePath, token))
                 {
+                    remoteSize = await conn.GetFileSize(remotePath, 0, token);
                     await conn.DeleteFile(remotePath, token);
                 }
 
@@ -213,10 +216,12 @@ namespace SybeFen.Functions
                         using (MemoryStream ms = new MemoryStream(buffer, 0, bytesRead))
                         {
                             await conn.UploadStream(ms, remotePath,
-                                FtpRemoteExists.AddToEndNoCheck, false, progress, _token);
+                                FtpRemoteExists.AddToEndNoCheck, false, progress, token);
                         }
                     }
                 }
+                Models.AuthData.TotalDocumentStorageSize -= remoteSize;
+                Models.AuthData.TotalDocumentStorageSize += fileInfo.Length;
                 return true;
             }
             catch (Exception e)
@@ -495,9 +500,10 @@ namespace SybeFen.Functions
             }
         }
         /// <summary>
-        /// Walks the tree under dir and deletes remote items that no known backup claims.
-        /// Directories that are kept are descended into by a recursive call, and each call opens
-        /// its own connection. Any exception at one level ends that level and returns 0.
+        /// Walks the tree under dir, deletes remote items that no known backup claims and returns
+        /// the total size of the files it keeps. Directories that are kept are descended into by a
+        /// recursive call, and each call opens its own connection. Any exception at one level ends
+        /// that level and returns 0.
         /// </summary>
         private async System.Threading.Tasks.Task<long> CalculateRootDirSize(string dir)
         {
@@ -515,32 +521,43 @@ namespace SybeFen.Functions
                         switch (item.Type)
                         {
                             case FtpObjectType.Directory:
-                                // A directory is kept only if some AllBackupData entry has exactly
-                                // this FullName as BackedupPath. The comparison is ordinal and
+                                // Directly under the root, a directory is kept only if some
+                                // AllBackupData entry has exactly this FullName as BackedupPath or
+                                // as its /{Id} folder. The comparison is ordinal and
                                 // case-sensitive, so a path that differs only in case or a
                                 // trailing slash is deleted along with everything inside it.
-                                if (CloudService.AllBackupData.All(x => !x.BackedupPath.Equals(item.FullName)))
+                                // Deeper directories are descended into, and their files are
+                                // matched one by one.
+                                if (dir.Equals("/") && CloudService.AllBackupData.All(x => !x.BackedupPath.Equals(item.FullName) && !$"/{x.Id}".Equals(item.FullName)))
                                     await DeleteDirectory(item.FullName);
                                 else
-                                    await CalculateRootDirSize(item.FullName);
+                                    totalSize += await CalculateRootDirSize(item.FullName);
                                 break;
                             case FtpObjectType.File:
                                 // Files directly under the root are matched against the backup
                                 // roots. Files deeper down are matched against the per-file lists
-                                // instead.
+                                // and the roots' /{Id} paths instead. A kept file's size is added
+                                // to the total.
                                 if (dir.Equals("/"))
                                 {
                                     if (CloudService.AllBackupData.All(x => !x.BackedupPath.Equals(item.FullName)))
                                         await DeleteFile(item.FullName);
+                                    else
+                                        totalSize += item.Size;
                                 }
                                 else
                                 {
-                                    // A nested file is deleted only when neither list knows it: no
-                                    // AllFileData entry has it as BackedupPath and no
-                                    // AllVsFileData entry has it as RemotePath.
-                                    if (CloudService.AllFileData.All(x => !x.BackedupPath.Equals(item.FullName)))
-                                        if (!CloudService.AllVsFileData.Any(x => x.RemotePath.Equals(item.FullName)))
-                                            await DeleteFile(item.FullName);
+                                    // A nested file is deleted only when no list knows it: no
+                                    // AllFileData entry has it as BackedupPath, alone or under its
+                                    // /{RootFolderId} folder, no AllVsFileData entry has it as
+                                    // RemotePath and no AllBackupData entry has it as
+                                    // /{Id}{BackedupPath}.
+                                    if (CloudService.AllFileData.All(x => !x.BackedupPath.Equals(item.FullName) && !$"/{x.RootFolderId}{x.BackedupPath}".Equals(item.FullName))
+                                        && !CloudService.AllVsFileData.Any(x => x.RemotePath.Equals(item.FullName))
+                                        && CloudService.AllBackupData.All(x => !$"/{x.Id}{x.BackedupPath}".Equals(item.FullName)))
+                                        await DeleteFile(item.FullName);
+                                    else
+                                        totalSize += item.Size;
                                 }
 
                                 break;

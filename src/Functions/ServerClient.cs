@@ -230,9 +230,11 @@ namespace SybeFen.Functions
                     {
                         BaseResponse responseData = JsonConvert.DeserializeObject<BaseResponse>(responseBody, jsonSettings);
                         // The file is deleted only when the server confirms and deleteFile is set.
-                        // On any failure the file stays so a later upload can retry it.
+                        // On any failure the file stays so a later upload can retry it. Its stream
+                        // is closed first, since a file still open for reading cannot be deleted.
                         if (responseData.Status && deleteFile)
                         {
+                            fileStream.Dispose();
                             File.Delete(filePath);
                         }
                     }

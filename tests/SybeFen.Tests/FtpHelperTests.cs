@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using FluentFTP;
 using SybeFen.Functions;
@@ -72,6 +74,35 @@ namespace SybeFen.Tests
             Assert.True(await _ftp.DeleteFile(_dir + "/a/y.txt"));
             Assert.False(await _ftp.FileExists(_dir + "/a/y.txt"));
             Assert.True(await _ftp.DeleteDirectory(_dir));
+        }
+
+        [Fact]
+        public async Task RootSizeWalk_KeepsKnownFilesInSubfoldersAndAddsUpTheirSizes()
+        {
+            Stand.SignIn(true);
+            int rootId = new Random().Next(100_000_000, int.MaxValue);
+            string root = "/" + rootId;
+            Assert.True(await _ftp.CreateDirectory(root + "/sub"));
+            Assert.True(await _ftp.Upload(LocalFile("hello"), root + "/sub/kept.txt", new Progress<FtpProgress>()));
+            Assert.True(await _ftp.Upload(LocalFile("stray"), root + "/sub/stray.txt", new Progress<FtpProgress>()));
+            var (backups, files, versions) = (CloudService.AllBackupData, CloudService.AllFileData, CloudService.AllVsFileData);
+            CloudService.AllBackupData = new List<Backup>();
+            CloudService.AllFileData = new List<SubFile> { new SubFile { RootFolderId = rootId, BackedupPath = "/sub/kept.txt" } };
+            CloudService.AllVsFileData = new List<VersionedFileData>();
+            try
+            {
+                // The walk GetRootSize starts at "/", entered here at the root's own folder so the
+                // shared server's other folders are left alone.
+                var walk = typeof(FtpHelper).GetMethod("CalculateRootDirSize", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.Equal(5L, await (Task<long>)walk.Invoke(_ftp, new object[] { root }));
+                Assert.True(await _ftp.FileExists(root + "/sub/kept.txt"));
+                Assert.False(await _ftp.FileExists(root + "/sub/stray.txt"));
+            }
+            finally
+            {
+                (CloudService.AllBackupData, CloudService.AllFileData, CloudService.AllVsFileData) = (backups, files, versions);
+                await _ftp.DeleteDirectory(root);
+            }
         }
     }
 }
