@@ -80,6 +80,14 @@ namespace SybeFen
 
         private async void btnSave_Click(object sender, EventArgs e)
         {
+            // An editable combo box left with no item selected (typed text that matches none) has
+            // a null SelectedValue, which the enum casts below cannot take.
+            if (cmbxDeletePeriod.SelectedValue == null || cmbxBackupWithExtension.SelectedValue == null)
+            {
+                MessageBox.Show("Lütfen listeden bir seçim yapınız!", "Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+
             this.btnSave.Enabled = false;
 
             var backupType = (BackupTypes)cmbxBackupType.SelectedValue;
@@ -104,13 +112,13 @@ namespace SybeFen
             _params.Add("backupWithExtension", $"{ backupWithExtension.GetHashCode()}");
             _params.Add("extensions", $"{ extensions}");
 
-            // The save button stays disabled until the server replies. It is re-enabled only on
-            // success, just before the form closes.
-            await _client.ServerReq("FolderSettingsSave", _params.ToFormUrlEncodedContent(),
+            // The save button stays disabled until the server replies. It is re-enabled on
+            // success, just before the form closes, and when the server does not save.
+            if (!await _client.ServerReq("FolderSettingsSave", _params.ToFormUrlEncodedContent(),
                o => {
 
-                   // The local copy is updated before the server status is checked, so it changes
-                   // even when the server rejects the save.
+                   // ServerReq runs this only on a true status, so the local copy changes only
+                   // after the server has saved.
                    CloudService.FolderSettingsSave(_getBackup, backupType, backupPeriod, deletePeriod, backupWithExtension, extensions);
 
                    if ((bool)((dynamic)o).status)
@@ -118,7 +126,8 @@ namespace SybeFen
                    else
                        MessageBox.Show("Hata", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                }
-            );
+            ))
+                btnSave.Enabled = true;
 
         }
 

@@ -28,7 +28,7 @@ namespace SybeFen
                 // The last other process by name is closed; this instance is never picked. When the
                 // other copy has gone by itself, the loop comes round again.
                 var proc = Process.GetProcessesByName("SybeFen").LastOrDefault(p => p.Id != Process.GetCurrentProcess().Id);
-                if (proc == null || proc == Process.GetCurrentProcess()) continue;
+                if (proc == null || proc.Id == Process.GetCurrentProcess().Id) continue;
 
                 ServerClient.ProgramTemp($"Açık Program Var! Kapatılmaya Çalışılıyor Deneme:({uyariSayisi})");
                 // Asks for a normal close first; if the process has not exited right after, it is

@@ -28,10 +28,10 @@ namespace SybeFen.Models
         public DateTime LastBackup { get; set; }
         public DateTime? DeletionDate { get => _deletionDate; set => _deletionDate = value; }
         /// <summary>
-        /// This property has its own backing value; the setters above clear only
-        /// _completelyRemovedDate.
+        /// Backed by _completelyRemovedDate, which the IsDeleted and CompletelyRemoved setters
+        /// clear.
         /// </summary>
-        public DateTime? CompletelyRemovedDate { get; set; }
+        public DateTime? CompletelyRemovedDate { get => _completelyRemovedDate; set => _completelyRemovedDate = value; }
         public bool IsBackedup { get; set; }
         /// <summary>
         /// Clearing IsDeleted also clears the completely-removed flag and its date.

@@ -31,6 +31,11 @@ namespace SybeFen.Tests
             Backup root = _main.AddFolder(_main.Folder("Set", new Dictionary<string, string> { ["s.pdf"] = "s" }));
             var dialog = _main.Ui(() => { var d = new FolderSettings(root); d.Show(); return d; });
 
+            // A delete period typed to match no item leaves the combo box with no selection.
+            _main.Ui(() => MainWindow.Field<ComboBox>(dialog, "cmbxDeletePeriod").SelectedIndex = -1);
+            _main.Post(() => MainWindow.Click(dialog, "btnSave_Click"));
+            Assert.Contains("seçim", _main.Answer());
+
             _main.Ui(() =>
             {
                 MainWindow.Field<ComboBox>(dialog, "cmbxBackupType").SelectedValue = BackupTypes.WithVersion;
