@@ -90,7 +90,7 @@ namespace SybeFen.Tests
             File.WriteAllText(Path.Combine(path, "n.txt"), "new text");
             SubFile file = _main.Files(root).Single();
             // Without a version slot the current copy is not overwritten.
-            Stand.PortalOffline(() => _main.BackUp(root));
+            Stand.PortalRefuses(() => _main.BackUp(root));
             string remote = Path.Combine(_main.Root, "remote-n.txt");
             Assert.True(await _ftp.Download(remote, $"/{root.Id}/Notes/n.txt", new Progress<FluentFTP.FtpProgress>()));
             Assert.Equal("old", File.ReadAllText(remote));

@@ -28,7 +28,7 @@ namespace SybeFen.Tests
             _main.AddFolder(_main.Folder("Offline", new Dictionary<string, string> { ["o.txt"] = "o" }));
             long rows = MainWindow.Sql.GetSumOfSize("SELECT COUNT(*) FROM Backup");
             _main.Set("_refreshControl", true);
-            Stand.PortalOffline(() =>
+            Stand.PortalRefuses(() =>
             {
                 _main.Call("GetBackupData", false, false, false);
                 MainWindow.WaitFor(() => _main.Items("listViewFolders").Contains("Offline"));

@@ -39,15 +39,15 @@ namespace SybeFen.Tests
             typeof(CloudService).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
 
         /// <summary>
-        /// Runs the action while the main window's portal requests fail as in a network failure:
-        /// its client is pointed at a closed port.
+        /// Runs the action while the portal answers every request of the main window with a
+        /// failure: its client is pointed at a route the stand-in does not serve.
         /// </summary>
-        public static void PortalOffline(Action action)
+        public static void PortalRefuses(Action action)
         {
             object client = typeof(CloudService).GetField("Client", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             FieldInfo basePath = typeof(ServerClient).GetField("_basePath", BindingFlags.NonPublic | BindingFlags.Instance);
             object held = basePath.GetValue(client);
-            basePath.SetValue(client, "http://127.0.0.1:9/Server/");
+            basePath.SetValue(client, Portal + "Unserved/");
             try { action(); }
             finally { basePath.SetValue(client, held); }
         }
