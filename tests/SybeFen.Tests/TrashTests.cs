@@ -51,7 +51,8 @@ namespace SybeFen.Tests
             Assert.Null(Row(plain));
             Assert.Empty(_main.Files(plain));
             Assert.Contains("Kept", _main.Items("listViewFolderTrash"));
-            Assert.DoesNotContain("Kept", _main.Items("listViewFolders"));
+            // Matched by row, since a root of another run may carry the same name.
+            Assert.DoesNotContain(_main.Ui(() => _main.Control<ListView>("listViewFolders").Items.Cast<ListViewItem>().ToList()), i => MainWindow.Shows(i, kept));
         }
 
         [Fact]
