@@ -19,7 +19,7 @@ namespace SybeFen
 
             // Blocks for the network wait before doing anything else; the result is unused apart
             // from the delay.
-            var wait = Helper.WaitNewtworkAsync(2).Result;
+            _ = Helper.WaitNetworkAsync(2).Result;
             var uyariSayisi = 1;
             // Loops while more than one process named SybeFen exists, so only this instance is
             // left running.
@@ -47,7 +47,7 @@ namespace SybeFen
                 uyariSayisi++;
             }
 
-            _ = Helper.WaitNewtworkAsync(2).Result;
+            _ = Helper.WaitNetworkAsync(2).Result;
 
             // The update check runs before the token is read, so an update can take effect before
             // any sign-in.
@@ -56,8 +56,7 @@ namespace SybeFen
             // Reads the saved token from the current user's registry; null or empty means no saved
             // sign-in.
             var token = (string)Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\CloudService\\", "Token", null);
-            var _giris = string.IsNullOrEmpty(token) ? "giriş yok" : "giriş var";
-            ServerClient.ProgramTemp(_giris);
+            ServerClient.ProgramTemp(string.IsNullOrEmpty(token) ? "giriş yok" : "giriş var");
 
             // Machine identifiers are collected only when a token exists.
             if (!string.IsNullOrEmpty(token))
@@ -71,7 +70,7 @@ namespace SybeFen
                         AuthData.MacAddress = Helper.GetSystemMacIdRetry();
                     ServerClient.ProgramTemp(string.IsNullOrEmpty(AuthData.MacAddress) ? "1. mac adresi alınamadı" : "mac alındı: " + AuthData.MacAddress);
                 }
-                catch (Exception mac)
+                catch (Exception)
                 {
                     // A failing retry is only logged, so MacAddress can stay null or empty.
                     try
@@ -95,7 +94,7 @@ namespace SybeFen
                 }
             }
 
-            _ = Helper.WaitNewtworkAsync(2).Result;
+            _ = Helper.WaitNetworkAsync(2).Result;
 
 						// Login
 						var login = new Login();
@@ -120,8 +119,7 @@ namespace SybeFen
             catch (Exception e)
             {
                 // A startup failure is only logged; the process then ends without any message box.
-                var inner = Helper.GetExceptionInner(e);
-                ServerClient.ProgramTemp("Program does not initialize! (" + inner + ")");
+                ServerClient.ProgramTemp("Program does not initialize! (" + Helper.GetExceptionInner(e) + ")");
             }
         }
 

@@ -33,19 +33,18 @@ namespace SybeFen.Functions
         /// </summary>
         public async System.Threading.Tasks.Task<bool> FileExists(string path, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 return await conn.FileExists(path, token);
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[FileExists] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[FileExists] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
-        public async System.Threading.Tasks.Task<bool> GetFileSize(string path, long fileSize)
+        public async System.Threading.Tasks.Task<bool> FileSizeMatches(string path, long fileSize)
         {
             using (AsyncFtpClient conn = new AsyncFtpClient())
             {
@@ -58,7 +57,7 @@ namespace SybeFen.Functions
         }
         public async System.Threading.Tasks.Task<bool> CreateDirectory(string path)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 using (AsyncFtpClient conn = new AsyncFtpClient())
@@ -74,14 +73,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[CreateDirectory] - Mesaj: {message} ", true);
+                _server.SetLog(Enums.LogType.Error, $"[CreateDirectory] - Mesaj: {Helper.GetExceptionInner(e)} ", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> Upload(string localPath, string remotePath, Progress<FtpProgress> progress)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 FileInfo fileInfo = new FileInfo(localPath);
@@ -127,14 +125,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[Upload] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[Upload] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> CreateDirectory(string path, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 // Same rule as the self-connecting overload: an existing folder is success, and
@@ -145,14 +142,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[CreateDirectory] - Mesaj: {message} ", true);
+                _server.SetLog(Enums.LogType.Error, $"[CreateDirectory] - Mesaj: {Helper.GetExceptionInner(e)} ", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> Upload(string localPath, string remotePath, Progress<FtpProgress> progress, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 FileInfo fileInfo = new FileInfo(localPath);
@@ -178,14 +174,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[Upload] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[Upload] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> UploadLargeFile(string localPath, string remotePath, Progress<FtpProgress> progress, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 FileInfo fileInfo = new FileInfo(localPath);
@@ -226,14 +221,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[UploadLargeFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[UploadLargeFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> MoveFile(string remotePath, string newRemotePath)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 // Checking with 0 first tests whether the account has any room at all, before a
@@ -256,14 +250,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> MoveFile(string remotePath, string newRemotePath, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 if (!CloudService.CheckStorage(0)) return false;
@@ -275,14 +268,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> MoveDirectory(string remotePath, string newRemotePath)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 using (AsyncFtpClient conn = new AsyncFtpClient())
@@ -295,14 +287,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> MoveDirectory(string remotePath, string newRemotePath, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 // Overwrite lets the move replace an existing target directory.
@@ -310,30 +301,28 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> DirectoryExists(string remotePath, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 return await conn.DirectoryExists(remotePath, token);
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
                 // An error is logged and reported as false, which callers cannot tell apart from
                 // "directory absent".
-                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[MoveFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> Download(string localDownloadPath, string remotePath, Progress<FtpProgress> progress)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 using (AsyncFtpClient conn = new AsyncFtpClient())
@@ -355,14 +344,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[Download] - Mesaj:  {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[Download] - Mesaj:  {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> Download(string localDownloadPath, string remotePath, Progress<FtpProgress> progress, AsyncFtpClient conn, FtpLocalExists ftpLocalExists = default, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 if (await conn.FileExists(remotePath, token))
@@ -377,14 +365,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[Download] - Mesaj:  {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[Download] - Mesaj:  {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> DeleteFile(string path)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 using (AsyncFtpClient conn = new AsyncFtpClient())
@@ -400,14 +387,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[DeleteFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[DeleteFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> DeleteFile(string path, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 // A file that is already absent counts as success here as well.
@@ -417,14 +403,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[DeleteFile] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[DeleteFile] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> DeleteDirectory(string path)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 using (AsyncFtpClient conn = new AsyncFtpClient())
@@ -440,14 +425,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[DeleteDirectory] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[DeleteDirectory] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<bool> DeleteDirectory(string path, AsyncFtpClient conn, CancellationToken token = default)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 if (await conn.DirectoryExists(path, token))
@@ -456,14 +440,13 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[DeleteDirectory] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[DeleteDirectory] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 return false;
             }
         }
         public async System.Threading.Tasks.Task<FtpListItem[]> GetList()
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             try
             {
                 using (AsyncFtpClient conn = new AsyncFtpClient())
@@ -472,14 +455,12 @@ namespace SybeFen.Functions
                     await conn.Connect(_token);
                     // Without a path, the listing covers the connection's current working
                     // directory only, not subfolders.
-                    var rootData = await conn.GetListing(token: _token);
-                    return rootData;
+                    return await conn.GetListing(token: _token);
                 }
             }
             catch (Exception e)
             {
-                string message = Helper.GetExceptionInner(e);
-                _server.SetLog(Enums.LogType.Error, $"[GetList] - Mesaj: {message}", true);
+                _server.SetLog(Enums.LogType.Error, $"[GetList] - Mesaj: {Helper.GetExceptionInner(e)}", true);
                 // On failure the method returns an empty array rather than null, so callers can
                 // enumerate the result without a check.
                 return new FtpListItem[] { };
@@ -507,7 +488,7 @@ namespace SybeFen.Functions
         /// </summary>
         private async System.Threading.Tasks.Task<long> CalculateRootDirSize(string dir)
         {
-            await Helper.WaitNewtworkAsync();
+            await Helper.WaitNetworkAsync();
             long totalSize = 0;
             try
             {

@@ -18,7 +18,7 @@ namespace SybeFen.Functions
         /// <summary>
         /// Waits at most the given seconds for a network and says whether there is one.
         /// </summary>
-        public static async Task<bool> WaitNewtworkAsync(int seconds = 1)
+        public static async Task<bool> WaitNetworkAsync(int seconds = 1)
         {
             DateTime until = DateTime.Now.AddSeconds(seconds);
             while (!NetworkStatus() && DateTime.Now < until)

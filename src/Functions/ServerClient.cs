@@ -65,8 +65,7 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string eMessage = Helper.GetExceptionInner(e);
-                SetLog(Enums.LogType.Error, $"[Login] - ({eMessage})");
+                SetLog(Enums.LogType.Error, $"[Login] - ({Helper.GetExceptionInner(e)})");
                 return 2;
             }
         }
@@ -76,12 +75,12 @@ namespace SybeFen.Functions
             try
             {
                 HttpResponseMessage resp = await _http.PostAsync(_basePath + path, content);
-                string len = Helper.FormatBytes(content?.Headers.ContentLength ?? 0);
-                string len2 = Helper.FormatBytes(resp.Content?.Headers.ContentLength ?? 0);
+                string requestSize = Helper.FormatBytes(content?.Headers.ContentLength ?? 0);
+                string responseSize = Helper.FormatBytes(resp.Content?.Headers.ContentLength ?? 0);
                 // SetLog requests are left out of local.log so that every reported event does not
                 // also add a traffic line.
                 if (!path.Equals("SetLog"))
-                    WriteTempLog($"{Helper.DateCultureInfoTr(DateTime.Now)} [{len}] - [{len2}] - {path}");
+                    WriteTempLog($"{Helper.DateCultureInfoTr(DateTime.Now)} [{requestSize}] - [{responseSize}] - {path}");
                 string jsonData = await resp.Content.ReadAsStringAsync();
                 dynamic data = JsonConvert.DeserializeObject(jsonData, jsonSettings);
 
@@ -133,15 +132,14 @@ namespace SybeFen.Functions
         {
             // Waits for the network before sending, and SendLogFile does the same. SendAsync has
             // no catch of its own, so network and parse errors reach the caller.
-            await Helper.WaitNewtworkAsync(1);
+            await Helper.WaitNetworkAsync(1);
 
             HttpRequestMessage request = new HttpRequestMessage(
                 HttpMethod.Post,
                 _basePath + path
             );
 
-            string jsonData = JsonConvert.SerializeObject(data);
-            request.Content = new StringContent(jsonData, Encoding.UTF8, "application/json");
+            request.Content = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
 
             HttpResponseMessage response = await _http
                 .SendAsync(request, token)
@@ -157,10 +155,10 @@ namespace SybeFen.Functions
                 {
                     if (request.Content.Headers.ContentLength != null)
                     {
-                        string len = Helper.FormatBytes(request.Content.Headers.ContentLength.Value);
-                        string len2 = Helper.FormatBytes(response.Content.Headers.ContentLength.Value);
+                        string requestSize = Helper.FormatBytes(request.Content.Headers.ContentLength.Value);
+                        string responseSize = Helper.FormatBytes(response.Content.Headers.ContentLength.Value);
                         if (!path.Equals("SetLog"))
-                            WriteTempLog($"{Helper.DateCultureInfoTr(DateTime.Now)} [{len}] - [{len2}] - {path}");
+                            WriteTempLog($"{Helper.DateCultureInfoTr(DateTime.Now)} [{requestSize}] - [{responseSize}] - {path}");
                     }
                 }
 
@@ -206,7 +204,7 @@ namespace SybeFen.Functions
             CancellationToken token = default(CancellationToken)
         )
         {
-            await Helper.WaitNewtworkAsync(1);
+            await Helper.WaitNetworkAsync(1);
             try
             {
                 // The file stream, multipart content and stream content are disposed only after
@@ -242,8 +240,7 @@ namespace SybeFen.Functions
             }
             catch (Exception e)
             {
-                string eMessage = Helper.GetExceptionInner(e);
-                SetLog(Enums.LogType.Error, $"An error occurred while sending the log file. ({eMessage})");
+                SetLog(Enums.LogType.Error, $"An error occurred while sending the log file. ({Helper.GetExceptionInner(e)})");
             }
         }
 
@@ -273,14 +270,11 @@ namespace SybeFen.Functions
 
                 // A missing status counts as valid here: only an explicit false or a null body
                 // returns false.
-                bool status = (data != null && data.status != false);
-
-                return status;
+                return data != null && data.status != false;
             }
             catch (Exception e)
             {
-                string eMessage = Helper.GetExceptionInner(e);
-                SetLog(Enums.LogType.Error, $"[GIRISKONTROL] - ({eMessage})");
+                SetLog(Enums.LogType.Error, $"[GIRISKONTROL] - ({Helper.GetExceptionInner(e)})");
                 return false;
             }
         }
@@ -292,12 +286,11 @@ namespace SybeFen.Functions
         {
             try
             {
-                string threadName = Path.Combine(Path.GetTempPath(), "Torneria");
-                if (!Directory.Exists(threadName))
-                    Directory.CreateDirectory(threadName);
+                string folder = Path.Combine(Path.GetTempPath(), "Torneria");
+                if (!Directory.Exists(folder))
+                    Directory.CreateDirectory(folder);
 
-                string logFilePath = Path.Combine(threadName, "local.log");
-                File.AppendAllLines(logFilePath, new[] { message });
+                File.AppendAllLines(Path.Combine(folder, "local.log"), new[] { message });
             }
             catch (Exception)
             {
@@ -311,8 +304,7 @@ namespace SybeFen.Functions
                 string path = Path.GetTempPath() + "Torneria";
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
-                string filePath = path + "/ServiceResponse.log";
-                File.AppendAllLines(filePath, new[] { message });
+                File.AppendAllLines(path + "/ServiceResponse.log", new[] { message });
             }
             catch (Exception)
             {
@@ -331,8 +323,7 @@ namespace SybeFen.Functions
                 string path = Path.GetTempPath() + "Torneria";
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
-                string filePath = path + "/Program.log";
-                File.AppendAllLines(filePath, new[] { date + message });
+                File.AppendAllLines(path + "/Program.log", new[] { date + message });
             }
             catch (Exception)
             {
@@ -347,8 +338,7 @@ namespace SybeFen.Functions
                 string path = Path.GetTempPath() + "Torneria";
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
-                string filePath = path + "/errors.log";
-                File.AppendAllLines(filePath, new[] { date + message });
+                File.AppendAllLines(path + "/errors.log", new[] { date + message });
             }
             catch (Exception)
             {
@@ -388,8 +378,7 @@ namespace SybeFen.Functions
 
         public async Task<bool> IsWorkedFtp()
         {
-            var result = await SendAsync<object>("IsWorkedFtp", null);
-            return result.Item2;
+            return (await SendAsync<object>("IsWorkedFtp", null)).isSuccess;
         }
 
         /// <summary>

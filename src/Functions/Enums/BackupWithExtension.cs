@@ -32,8 +32,7 @@ namespace SybeFen.Functions.Enums
         {
             Type type = typeof(BackupWithExtension);
             ArrayList items = new ArrayList();
-            var fields = Enum.GetValues(type);
-            foreach (var field in fields)
+            foreach (var field in Enum.GetValues(type))
             {
                 items.Add(new
                 {

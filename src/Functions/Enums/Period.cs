@@ -40,8 +40,7 @@ namespace SybeFen.Functions.Enums
         {
             Type type = typeof(Periods);
             ArrayList items = new ArrayList();
-            var fields = Enum.GetValues(type);
-            foreach (var field in fields)
+            foreach (var field in Enum.GetValues(type))
             {
                 items.Add(new
                 {

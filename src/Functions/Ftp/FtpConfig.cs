@@ -25,8 +25,7 @@ namespace SybeFen.Functions.Ftp
                 .WriteTo.Sink(new CustomLogSink())
                 .CreateLogger();
 
-            var loggerFactory = new SerilogLoggerFactory(logger);
-            Microsoft.Extensions.Logging.ILogger myLogger = loggerFactory.CreateLogger("FTP");
+            Microsoft.Extensions.Logging.ILogger myLogger = new SerilogLoggerFactory(logger).CreateLogger("FTP");
 
             var token = JsonConvert.DeserializeObject<Token>(BaseEncHelper.Decode());
 
