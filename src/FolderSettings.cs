@@ -17,7 +17,7 @@ namespace SybeFen
     /// </summary>
     public class FolderSettings : Form
     {
-        private readonly Backup _getBackup = null;
+        private readonly Backup _backup = null;
 
         private ComboBox cmbxBackupType;
         private Label label1;
@@ -34,9 +34,9 @@ namespace SybeFen
         private readonly NameValueCollection _params = new NameValueCollection();
         private IContainer components = null;
 
-        public FolderSettings(Backup baseData)
+        public FolderSettings(Backup backup)
         {
-            _getBackup = baseData;
+            _backup = backup;
 
             InitializeComponent();
         }
@@ -67,14 +67,14 @@ namespace SybeFen
 
             // Selecting by display text only works if MyToString returns exactly the
             // description shown in the list. Otherwise the combo keeps its first item.
-            cmbxBackupType.Text = BackupTypesHelper.MyToString(_getBackup.BackupTypeId);
-            cmbxDeletePeriod.Text = DeletePeriodTypeHelper.MyToString(_getBackup.DeletePeriodType);
-            cmbxBackupWithExtension.Text = BackupWithExtensionHelper.MyToString(_getBackup.BackupWithExtension);
+            cmbxBackupType.Text = BackupTypesHelper.MyToString(_backup.BackupTypeId);
+            cmbxDeletePeriod.Text = DeletePeriodTypeHelper.MyToString(_backup.DeletePeriodType);
+            cmbxBackupWithExtension.Text = BackupWithExtensionHelper.MyToString(_backup.BackupWithExtension);
 
-            txtBoxExtension.Text = _getBackup.SelectedExtensions;
+            txtBoxExtension.Text = _backup.SelectedExtensions;
             // Setting DataSource earlier already raises SelectedValueChanged. This line sets the
             // enabled state again after the stored value has been selected.
-            txtBoxExtension.Enabled = (BackupWithExtension)cmbxBackupWithExtension.SelectedValue != 0;
+            txtBoxExtension.Enabled = (BackupWithExtension)cmbxBackupWithExtension.SelectedValue != BackupWithExtension.All;
         }
 
 
@@ -102,8 +102,8 @@ namespace SybeFen
 
 
             _params.Clear();
-            _params.Add("path", _getBackup.Path);
-            _params.Add("id", $"{ _getBackup.Id}");
+            _params.Add("path", _backup.Path);
+            _params.Add("id", $"{ _backup.Id}");
             // GetHashCode on an enum returns its underlying integer value, so the server receives
             // numeric ids.
             _params.Add("typeId", $"{ backupType.GetHashCode()}");
@@ -119,7 +119,7 @@ namespace SybeFen
 
                    // ServerReq runs this only on a true status, so the local copy changes only
                    // after the server has saved.
-                   CloudService.FolderSettingsSave(_getBackup, backupType, backupPeriod, deletePeriod, backupWithExtension, extensions);
+                   CloudService.FolderSettingsSave(_backup, backupType, backupPeriod, deletePeriod, backupWithExtension, extensions);
 
                    if ((bool)((dynamic)o).status)
                    { btnSave.Enabled = true; Close(); }
@@ -139,7 +139,7 @@ namespace SybeFen
                 // yet an enum value. The empty catch ignores that case.
                 var backupWithExtension = (BackupWithExtension)cmbxBackupWithExtension.SelectedValue;
 
-                txtBoxExtension.Enabled = backupWithExtension != 0;
+                txtBoxExtension.Enabled = backupWithExtension != BackupWithExtension.All;
 
             }
             catch (Exception)

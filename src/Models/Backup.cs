@@ -29,8 +29,7 @@ namespace SybeFen.Models
         /// </summary>
         public string[] GetExtensions()
         {
-            string[] extensions = SelectedExtensions != null ? SelectedExtensions.Split(',').Select(e => '.' + e).ToArray() : Array.Empty<string>();
-            return extensions;
+            return SelectedExtensions != null ? SelectedExtensions.Split(',').Select(e => '.' + e).ToArray() : Array.Empty<string>();
         }
         /// <summary>
         /// The field names are the property names, so renaming a property changes what the server
