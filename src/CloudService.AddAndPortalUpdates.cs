@@ -79,8 +79,8 @@ public partial class CloudService : Form
             catch (Exception ex)
             {
                 // Diğer potansiyel dosya sistemi hatalarıyla başa çıkmak için genel bir yakalama
-                var eMessage4 = Helper.GetExceptionInner(ex);
-                Client.SetLog(Enums.LogType.Error, "Klasor eklemede hata oluştu! (" + eMessage4 + ")", true);
+                var eMessage = Helper.GetExceptionInner(ex);
+                Client.SetLog(Enums.LogType.Error, "Klasor eklemede hata oluştu! (" + eMessage + ")", true);
                 MessageBox.Show($@"Beklenmeyen bir hata oluştu: {ex.Message}", @"Hata", MessageBoxButtons.OK,
                     MessageBoxIcon.Stop);
                 _isSubControl = false;
@@ -88,9 +88,8 @@ public partial class CloudService : Form
             }
 
             // Single quotes are doubled so the path can sit inside a SQL string literal.
-            var result = "SELECT COUNT(*) FROM Backup WHERE Path='" + path.Replace("'", "''") + "'";
-            var already = _localSql.CheckIfExists(result);
-            if (already)
+            var query = "SELECT COUNT(*) FROM Backup WHERE Path='" + path.Replace("'", "''") + "'";
+            if (_localSql.CheckIfExists(query))
             {
                 MessageBox.Show(@"Seçtiğiniz klasör yedekleriniz içinde zaten var!", @"Uyarı", MessageBoxButtons.OK,
                     MessageBoxIcon.Warning);
@@ -120,15 +119,15 @@ public partial class CloudService : Form
                     IsBackedup = anySubData,
                     LastBackup = anySubData ? Helper.RoundMilliSecond(DateTime.Now) : DateTime.MinValue,
                     UstId = 0,
-                    Icon = 0
+                    Icon = (int)Enums.IconIndex.Default
                 };
                 //Send Add Request And Fetch Response
-                var (responseBackup, response, response2) =
+                var (responseBackup, isSuccess, message) =
                     await Client.SendAsync<Backup>(Param.AddBackupData, root);
 
-                if (!response)
+                if (!isSuccess)
                 {
-                    MessageBox.Show(response2, @"Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(message, @"Uyarı", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     _isSubControl = false;
                     return;
                 }
@@ -170,9 +169,9 @@ public partial class CloudService : Form
                 {
                     // An FTP or file system failure while moving older roots or scanning the
                     // folder is reported; the guard is reset below.
-                    var eMessage5 = Helper.GetExceptionInner(ex);
-                    Client.SetLog(Enums.LogType.Error, "Klasor eklemede hata oluştu! (" + eMessage5 + ")", true);
-                    MessageBox.Show($@"Beklenmeyen bir hata oluştu: {eMessage5}", @"Hata", MessageBoxButtons.OK,
+                    var eMessage = Helper.GetExceptionInner(ex);
+                    Client.SetLog(Enums.LogType.Error, "Klasor eklemede hata oluştu! (" + eMessage + ")", true);
+                    MessageBox.Show($@"Beklenmeyen bir hata oluştu: {eMessage}", @"Hata", MessageBoxButtons.OK,
                         MessageBoxIcon.Stop);
                 }
 
@@ -191,14 +190,14 @@ public partial class CloudService : Form
                 {
                     // A file is refused if its parent folder is already a backup root or the file
                     // itself is already tracked as a SubFile.
-                    var result = "SELECT COUNT(*) FROM Backup WHERE Path='" +
-                                 fileInfo.DirectoryName?.Replace("'", "''") + "' LIMIT 1";
-                    var result2 = "SELECT COUNT(*) FROM SubFile WHERE Path='" +
-                                  fileInfo.FullName.Replace("'", "''") + "' LIMIT 1";
-                    var already = _localSql.CheckIfExists(result);
-                    var already2 = _localSql.CheckIfExists(result2);
+                    var parentQuery = "SELECT COUNT(*) FROM Backup WHERE Path='" +
+                                      fileInfo.DirectoryName?.Replace("'", "''") + "' LIMIT 1";
+                    var fileQuery = "SELECT COUNT(*) FROM SubFile WHERE Path='" +
+                                    fileInfo.FullName.Replace("'", "''") + "' LIMIT 1";
+                    var isParentTracked = _localSql.CheckIfExists(parentQuery);
+                    var isFileTracked = _localSql.CheckIfExists(fileQuery);
 
-                    if (!already && !already2)
+                    if (!isParentTracked && !isFileTracked)
                     {
                         #region ADD TO SQLITE
 
@@ -213,12 +212,12 @@ public partial class CloudService : Form
                             Size = fileInfo.Length,
                             IsBackedup = false
                         };
-                        var (responseBackup, response, response2) =
+                        var (responseBackup, isSuccess, message) =
                             await Client.SendAsync<Backup>(Param.AddBackupData, file);
 
-                        if (!response)
+                        if (!isSuccess)
                         {
-                            MessageBox.Show(response2, @"Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            MessageBox.Show(message, @"Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             _isSubControl = false;
                             return;
                         }
@@ -526,18 +525,17 @@ public partial class CloudService : Form
 
     private async Task<List<Backup>> ProcessDirectory(Backup root)
     {
-        // Throws if access is denied anywhere in the tree. The check on line 62 covers the same
-        // ground earlier.
+        // Throws if access is denied anywhere in the tree. The tree walk in FileOrFolderAdd covers
+        // the same ground earlier.
         var directories = Directory.GetDirectories(root.Path, "*", SearchOption.AllDirectories);
         // Existing records under the root, excluding the root itself by Id, are merged with the
         // directories now on disk, so the list can hold the same path twice.
-        var alreadyHaveBackupDatas =
+        var folderPaths =
             await _localSql.QueryResults(
                 $"SELECT Path FROM {nameof(Backup)} WHERE Path LIKE '{root.Path.Replace("'", "''")}{Path.DirectorySeparatorChar}%' AND Id!={root.Id}");
         
-        alreadyHaveBackupDatas.AddRange(directories);
-        var backups = NewBackupData(alreadyHaveBackupDatas.ToArray(), root);
-        return backups;
+        folderPaths.AddRange(directories);
+        return NewBackupData(folderPaths.ToArray(), root);
     }
 
     private void ListRefresh()

@@ -26,7 +26,7 @@ namespace SybeFen
 
             // Nothing is uploaded or reported unless the root backup is marked as backed up, but
             // the file is still added to AllFileData.
-            if (za.rootBackup.IsBackedup)
+            if (backedUpEventContext.rootBackup.IsBackedup)
             {
                 // The shared param collection is cleared and refilled, so fields from an
                 // earlier file do not carry over into this request.
@@ -39,7 +39,7 @@ namespace SybeFen
 
                 if (o.versionedFile != null)
                 {
-                    if (za.rootBackup.BackupTypeId == BackupTypes.WithVersion)
+                    if (backedUpEventContext.rootBackup.BackupTypeId == BackupTypes.WithVersion)
                     {
                         var fileVersion = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
                         // The previous copy is moved to the version path before the new file is
@@ -58,7 +58,7 @@ namespace SybeFen
 
                     // The folder hierarchy refresh runs in a separate task and is not awaited, so
                     // it can still be running when the server request is made.
-                    Task.Run(() => za.yv.ys.FolderHierarchy(parentFolder.Id, DateTime.Now));
+                    Task.Run(() => backedUpEventContext.yv.ys.FolderHierarchy(parentFolder.Id, DateTime.Now));
 
                     await Client.ServerReq("FileBackedUp", ParamHelper.ToFormUrlEncodedContent(param), _ => { });
                 }
@@ -85,7 +85,7 @@ namespace SybeFen
 
             if (o.versionedFile != null)
             {
-                if (za.rootBackup.BackupTypeId == BackupTypes.WithVersion)
+                if (backedUpEventContext.rootBackup.BackupTypeId == BackupTypes.WithVersion)
                 {
                     var fileVersion = ((JObject)o.versionedFile).ToObject<VersionedFileData>();
                     // Versioning moves the existing server copy to the version path before the new
@@ -105,7 +105,7 @@ namespace SybeFen
             {
                 param.Add("isBackedup", true.ToString());
 
-                Task.Run(() => za.yv.ys.FolderHierarchy(parentFolder.Id, DateTime.Now));
+                Task.Run(() => backedUpEventContext.yv.ys.FolderHierarchy(parentFolder.Id, DateTime.Now));
 
                 await Client.ServerReq("FileBackedUp", ParamHelper.ToFormUrlEncodedContent(param), _ => { });
             }

@@ -34,10 +34,10 @@ namespace SybeFen
                     {
                         var extensions = result.GetExtensions();
 
-                        // With BackupWithExtension 0 every file in the tree is taken; otherwise
+                        // With BackupWithExtension.All every file in the tree is taken; otherwise
                         // only files whose extension equals one of the configured ones, in any case.
                         // Write times are rounded so they match the stored LastModifyDate values.
-                        var files = result.BackupWithExtension == 0 ? result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList() : result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Where(file => extensions.Any(e => file.Extension.Equals(e, StringComparison.OrdinalIgnoreCase))).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList();
+                        var files = result.BackupWithExtension == BackupWithExtension.All ? result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList() : result.DirectoryInfo().GetFiles("*", SearchOption.AllDirectories).Where(file => extensions.Any(e => file.Extension.Equals(e, StringComparison.OrdinalIgnoreCase))).Select(f => new { FullName = f.FullName, LastWriteTime = f.LastWriteTime.RoundMilliSecond(), Length = f.Length }).ToList();
 
                         var dbFiles = new List<SubFile> { };
 
@@ -50,7 +50,7 @@ namespace SybeFen
                         // One single-row INSERT per file; single quotes in the path are doubled so
                         // the literal stays intact, and the time is written to whole seconds in
                         // the same text format the join compares against.
-                        foreach (var values in files.Select(batch => string.Join(", ", $"('{batch.FullName.Replace("'", "''")}', '{batch.LastWriteTime:yyyy-MM-dd HH:mm:ss}', {batch.Length})")))
+                        foreach (var values in files.Select(file => string.Join(", ", $"('{file.FullName.Replace("'", "''")}', '{file.LastWriteTime:yyyy-MM-dd HH:mm:ss}', {file.Length})")))
                         {
                             await _localSql.ExecuteNonQueryAsync($"INSERT INTO {tempTableName} VALUES {values}");
                         }
@@ -58,8 +58,7 @@ namespace SybeFen
                         // files already recorded under this folder come back: those whose stored
                         // date or size differs from disk, or that were never backed up.
                         string query = $@"SELECT * FROM {tempTableName} t LEFT JOIN SubFile b ON t.Path = b.Path WHERE b.RootFolderId={result.Id} AND (b.LastModifyDate!=t.LastModifyDate OR b.Size!=t.Size OR b.IsBackedup=0)";
-                        var data = _localSql.ExecuteQueryAndFetchData<SubFile>(query);
-                        dbFiles.AddRange(data);
+                        dbFiles.AddRange(_localSql.ExecuteQueryAndFetchData<SubFile>(query));
                         await _localSql.ExecuteNonQueryAsync($"DROP TABLE {tempTableName}");
 
                         using (AsyncFtpClient conn = new AsyncFtpClient())
@@ -164,7 +163,7 @@ namespace SybeFen
 
                                             if (versionResult.isSuccess)
                                             {
-                                                version = (VersionedFileData)versionResult.Item1;
+                                                version = versionResult.Item1;
                                                 _localSql.InsertOrUpdateData(new List<VersionedFileData> { version });
                                             }
                                         }
@@ -340,7 +339,7 @@ namespace SybeFen
 
                                             if (versionResult.isSuccess)
                                             {
-                                                version = (VersionedFileData)versionResult.Item1;
+                                                version = versionResult.Item1;
                                                 _localSql.InsertOrUpdateData(new List<VersionedFileData> { version });
                                             }
                                         }

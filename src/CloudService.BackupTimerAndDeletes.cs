@@ -181,7 +181,7 @@ WHERE Id IN (SELECT Id FROM FolderPath)";
 
                 var folderList = AllBackupData
                     .Where(folder => folder != null && !folder.IsDeleted && folder.UstId == 0)
-                    .Where(ShouldAddToFolderListAsync)
+                    .Where(ShouldAddToFolderList)
                     .ToList();
 
                 await FtpBackup(folderList);
@@ -214,12 +214,12 @@ WHERE Id IN (SELECT Id FROM FolderPath)";
         [Obsolete("Function is deprecated", error: true)]
         private async Task FileOldDelete()
         {
-            var subStaticFiles = AllFileData.Where(file => !file.FileExists)
+            var missingFiles = AllFileData.Where(file => !file.FileExists)
                 .Where(file => !file.IsDeleted).ToList();
 
             // The list was already filtered, so the repeated Where clauses change nothing. The
             // loop iterates the copy, which is what allows AllFileData.Remove inside it.
-            foreach (var file in subStaticFiles.Where(file => !file.FileExists).Where(file => !file.IsDeleted))
+            foreach (var file in missingFiles.Where(file => !file.FileExists).Where(file => !file.IsDeleted))
             {
                 await ProcessFileNotExistsAsync(file);
 
@@ -286,22 +286,20 @@ WHERE Id IN (SELECT Id FROM FolderPath)";
         }
 
         [Obsolete("Function is deprecated", error: true)]
-        private bool ShouldAddToFolderListAsync(Backup folder)
+        private bool ShouldAddToFolderList(Backup folder)
         {
             // The two AddHours calls give a fixed 4-hour interval: a folder backed up at 08:00 is
             // due again after 12:00.
-            var lastBackup = folder.LastBackup;
-
-            return lastBackup
+            return folder.LastBackup
                 .AddHours(3)
                 .AddHours(1) < DateTime.Now;
         }
 
         [Obsolete("Function is deprecated", error: true)]
-        private bool CheckPeriodAsync(Periods period, DateTime lastBackup)
+        private bool CheckPeriod(Periods period, DateTime lastBackup)
         {
             // The period argument is not used; every folder gets the same 4-hour interval as
-            // ShouldAddToFolderListAsync.
+            // ShouldAddToFolderList.
             return lastBackup
                 .AddHours(3)
                 .AddHours(1) < DateTime.Now;
@@ -317,7 +315,7 @@ WHERE Id IN (SELECT Id FROM FolderPath)";
         [Obsolete("Function is deprecated", error: true)]
         private bool DeletePeriodControl(BaseData data, bool isFileData = false)
         {
-            var isDeleted = false;
+            var shouldDelete = false;
             var currentDate = DateTime.Now;
 
             if (isFileData)
@@ -330,14 +328,14 @@ WHERE Id IN (SELECT Id FROM FolderPath)";
                     switch (folder.DeletePeriodType)
                     {
                         case DeletePeriodType.None:
-                            isDeleted = false;
+                            shouldDelete = false;
                             break;
                         case DeletePeriodType.FifteenDayLater:
                             if (data.DeletionDate.Value.AddDays(15) < currentDate)
-                                isDeleted = true;
+                                shouldDelete = true;
                             break;
                         default:
-                            isDeleted = false;
+                            shouldDelete = false;
                             break;
                     }
                 }
@@ -357,20 +355,20 @@ WHERE Id IN (SELECT Id FROM FolderPath)";
                     switch (root.DeletePeriodType)
                     {
                         case DeletePeriodType.None:
-                            isDeleted = false;
+                            shouldDelete = false;
                             break;
                         case DeletePeriodType.FifteenDayLater:
                             if (data.DeletionDate.Value.AddDays(15) < currentDate)
-                                isDeleted = true;
+                                shouldDelete = true;
                             break;
                         default:
-                            isDeleted = false;
+                            shouldDelete = false;
                             break;
                     }
                 }
             }
 
-            return isDeleted;
+            return shouldDelete;
         }
 
         [Obsolete("Function is deprecated", error: true)]

@@ -28,13 +28,13 @@ public partial class CloudService : Form
         else
         {
             if (MessageBox.Show(@"Emin misiniz?", @"Uyarı", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) != DialogResult.OK) return;
-            var tasks = listViewFolders.SelectedItems;
+            var selectedItems = listViewFolders.SelectedItems;
             // Any selection makes Count positive, so this always disables the list while the work
             // runs.
-            listViewFolders.Enabled = tasks.Count <= 0;
+            listViewFolders.Enabled = selectedItems.Count <= 0;
             _isSubControl = true;
             _checkedFolder = "İşlemler yapılıyor lütfen bekleyiniz...";
-            foreach (ListViewItem item in tasks)
+            foreach (ListViewItem item in selectedItems)
             {
                 var task = Task.Run(async () =>
                 {
@@ -222,8 +222,7 @@ SELECT * FROM FolderTree ORDER BY Id DESC";
         // Opens only for a selected item.
         if (listViewFolders.SelectedItems.Count == 0)
             return;
-        var folderSetting = new FolderSettings((Backup)listViewFolders.SelectedItems[0].Tag);
-        folderSetting.ShowDialog();
+        new FolderSettings((Backup)listViewFolders.SelectedItems[0].Tag).ShowDialog();
     }
 
     private void lvCtxMenuItemYenile_Click(object sender, EventArgs e)
@@ -257,7 +256,7 @@ SELECT * FROM FolderTree ORDER BY Id DESC";
     private async void lvCtxMenuItemDownload_Click(object sender, EventArgs e)
     {
         // A download is only started when something is selected.
-        if(listViewFolders.SelectedItems.Count>0) await FtpDownload(IsFilesOrFolders(listViewFolders.SelectedItems, _backFolderPaths.Any()));
+        if(listViewFolders.SelectedItems.Count>0) await FtpDownload(CollectDownloadData(listViewFolders.SelectedItems, _backFolderPaths.Any()));
     }
 
     private void lvCtxMenuItemOpenFolder_Click(object sender, EventArgs e)

@@ -10,7 +10,7 @@ namespace SybeFen
         private SubFile subFile;
         private NameValueCollection param = new NameValueCollection();
         private Backup parentFolder;
-        private dynamic za;
+        private dynamic backedUpEventContext;
 
         private void backupIcon(Backup folder) => FolderHierarchyUpdate(folder.Id, DateTime.Now);
     }

@@ -15,13 +15,13 @@ namespace SybeFen
 {
     public partial class CloudService : Form
     {
-        private void GetFileData(dynamic reqData, bool st = true, bool isTrashFile = false)
+        private void GetFileData(dynamic reqData, bool isFolderList = true, bool isTrashFile = false)
         {
             // The serialize/deserialize round trip turns any input object into a JToken tree, so
             // the dynamic member access and the JArray casts below work whatever shape the caller
             // passed.
             reqData = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(reqData));
-            if (st)
+            if (isFolderList)
                 listViewFolders.Items.Clear();
             else
                 listViewFolderTrash.Items.Clear();
@@ -34,46 +34,46 @@ namespace SybeFen
             // Klasörleri ekle
             foreach (var folder in (reqData.folders as JArray)?.ToObject<List<Backup>>() ?? new List<Backup>())
             {
-                var lvItems = new ListViewItem()
+                var listViewItem = new ListViewItem()
                 {
                     Text = folder.Name,
                     ToolTipText = folder.Path,
                     ImageIndex = folder.Icon,
                     Tag = folder
                 };
-                // When st is true, deleted entries are skipped so the main list shows only live
-                // items.
-                if (st)
+                // When isFolderList is true, deleted entries are skipped so the main list shows
+                // only live items.
+                if (isFolderList)
                 {
                     lvCtxMenuItemYenile.Enabled = true;
                     tsBtnRefresh.Enabled = true;
                     if (!folder.IsDeleted)
-                        listViewFolders.Items.Add(lvItems);
+                        listViewFolders.Items.Add(listViewItem);
                     else
                         continue;
                 }
                 else
                 {
-                    listViewFolderTrash.Items.Add(lvItems);
+                    listViewFolderTrash.Items.Add(listViewItem);
                 }
             }
 
             // Dosyaları ekle
             foreach (var file in (reqData.files as JArray)?.ToObject<List<SubFile>>() ?? new List<SubFile>())
             {
-                var lvItems = new ListViewItem()
+                var listViewItem = new ListViewItem()
                 {
                     Text = file.Name,
                     ToolTipText = file.Path,
                     ImageIndex = file.Icon,
                     Tag = file
                 };
-                if (st)
+                if (isFolderList)
                 {
                     lvCtxMenuItemYenile.Enabled = true;
                     tsBtnRefresh.Enabled = true;
                     if (!file.IsDeleted)
-                        listViewFolders.Items.Add(lvItems);
+                        listViewFolders.Items.Add(listViewItem);
                     else
                         continue;
                 }
@@ -82,7 +82,7 @@ namespace SybeFen
                     // Trash folders are added whatever their IsDeleted flag, but trash files only
                     // when IsDeleted is true.
                     if(file.IsDeleted)
-                        listViewFolderTrash.Items.Add(lvItems);
+                        listViewFolderTrash.Items.Add(listViewItem);
                 }
             }
 
@@ -188,9 +188,7 @@ namespace SybeFen
 
         private bool IsPathADrive(string path)
         {
-            DriveInfo[] drives = DriveInfo.GetDrives();
-
-            foreach (DriveInfo d in drives)
+            foreach (DriveInfo d in DriveInfo.GetDrives())
             {
                 // Matches only the drive's root name with its trailing separator, ignoring case.
                 if (d.Name.Equals(path, StringComparison.OrdinalIgnoreCase))

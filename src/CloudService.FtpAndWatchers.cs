@@ -19,6 +19,7 @@ using Newtonsoft.Json.Linq;
 using SybeFen.Functions;
 using SybeFen.Functions.Ftp;
 using SybeFen.Functions.SQLite;
+using SybeFen.Functions.SQLite.Enums;
 using SybeFen.Models;
 using SybeFen.Models.Dtos;
 using SybeFen.Models.Local;
@@ -220,13 +221,13 @@ namespace SybeFen
                             $"SELECT * FROM {nameof(SubFile)} WHERE Id={data.Id}");
                         // The marker is added to the name only when the local file no longer
                         // exists.
-                        string isFileExist = data.FileExists ? "" : " [SİLİNDİ]";
+                        string deletedSuffix = data.FileExists ? "" : " [SİLİNDİ]";
                         lbl_LastBackup.Text = sub.IsBackedup
                             ? sub.LastBackup.AddHours(3).ToString(CultureInfo.InvariantCulture)
                             : "Yedeklenmedi";
                         lbl_TrashLastDate.Text =
                             sub.CompletelyRemoved ? $"{sub.CompletelyRemovedDate}" : "Tamamen Silinmedi!";
-                        lbl_DirName.Text = sub.Name + isFileExist;
+                        lbl_DirName.Text = sub.Name + deletedSuffix;
                         lbl_DirPath.Text = sub.Path;
                         lbl_DirSize.Text = Helper.FormatBytes(sub.Size);
                     }
@@ -547,11 +548,11 @@ namespace SybeFen
                         Token.Backup data = null;
                         if (o.status == true)
                         {
-                            HasBackup.BackupInfo subFileData = $"{o.data}".ToObject<HasBackup.BackupInfo>();
-                            if (subFileData != null)
+                            HasBackup.BackupInfo backupInfo = $"{o.data}".ToObject<HasBackup.BackupInfo>();
+                            if (backupInfo != null)
                             {
-                                data = subFileData.Backup;
-                                SubFile subfile = subFileData.SubFile;
+                                data = backupInfo.Backup;
+                                SubFile subfile = backupInfo.SubFile;
                                 if (subfile != null)
                                 {
                                     AllFileData.Add(subfile);
@@ -571,7 +572,7 @@ namespace SybeFen
                     subFile.LastModifyDate = fileInfo.LastWriteTime;
                     subFile.Size = fileInfo.Length;
                     subFile.IsDeleted = false;
-                    subFile.Icon = 3;
+                    subFile.Icon = (int)FileIcon.BackedUp;
                     Backup parentFolder = AllBackupData.Single(parent =>
                         parent.Id == subFile.FolderId);
 
@@ -580,11 +581,11 @@ namespace SybeFen
                         Token.Backup data = null;
                         if (o.status == true)
                         {
-                            HasBackup.BackupInfo subFileData = $"{o.data}".ToObject<HasBackup.BackupInfo>();
-                            if (subFileData != null)
+                            HasBackup.BackupInfo backupInfo = $"{o.data}".ToObject<HasBackup.BackupInfo>();
+                            if (backupInfo != null)
                             {
-                                data = subFileData.Backup;
-                                SubFile subfile = subFileData.SubFile;
+                                data = backupInfo.Backup;
+                                SubFile subfile = backupInfo.SubFile;
                                 // In this branch the file is already listed; the server's
                                 // record is added only when no entry has its path.
                                 if (subfile != null && !AllFileData.Any(sub =>

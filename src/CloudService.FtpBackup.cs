@@ -7,6 +7,7 @@ using FluentFTP;
 using Newtonsoft.Json.Linq;
 using System.Windows.Forms;
 using SybeFen.Functions;
+using SybeFen.Functions.SQLite.Enums;
 using SybeFen.Models;
 using System.Collections.Specialized;
 using System.Globalization;
@@ -86,16 +87,16 @@ namespace SybeFen
                                         subFile.IsDeleted = false;
                                         subFile.CompletelyRemoved = false;
                                         subFile.CompletelyRemovedDate = null;
-                                        // Icon values 3 for a file and 0 for a folder are the
+                                        // These icons for the file and for its folder are the
                                         // state markers the tree view uses after a
                                         // re-registration.
-                                        subFile.Icon = 3;
+                                        subFile.Icon = (int)FileIcon.BackedUp;
                                         subFile.RootFolderId = backupData.Id;
 
                                         backupData.IsDeleted = false;
                                         backupData.CompletelyRemoved = false;
                                         backupData.CompletelyRemovedDate = null;
-                                        backupData.Icon = 0;
+                                        backupData.Icon = (int)Functions.Enums.IconIndex.Default;
                                         // Clearing this flag marks the cached lists as changed, so
                                         // the view refreshes when the run ends.
                                         _refreshControl = false;
@@ -192,7 +193,7 @@ namespace SybeFen
                                                 // The name ends in Async, but the call is used
                                                 // synchronously as a bool; a false result exits the
                                                 // switch without uploading.
-                                                if (!CheckPeriodAsync(backupData.BackupPeriodId,
+                                                if (!CheckPeriod(backupData.BackupPeriodId,
                                                     fileData.LastBackup)) break;
                                             }
                                             if (await FtpConnection.Upload(fileData.Path,
@@ -221,7 +222,7 @@ namespace SybeFen
                                             // skip". The upload runs for files never backed up or
                                             // whose period has passed.
                                             if (fileData.IsBackedup &&
-                                                !CheckPeriodAsync(backupData.BackupPeriodId, fileData.LastBackup))
+                                                !CheckPeriod(backupData.BackupPeriodId, fileData.LastBackup))
                                             { }
                                             else if (await FtpConnection.Upload(fileData.Path,
                                                 fileData.BackedupPath ?? "",
@@ -247,9 +248,7 @@ namespace SybeFen
 
                         // AllDirectories returns every nested folder, not just direct children.
                         // Each one is matched by its own full path below.
-                        DirectoryInfo[] directories = directoryInfo.GetDirectories("*", SearchOption.AllDirectories);
-
-                        foreach (var directory in directories)
+                        foreach (var directory in directoryInfo.GetDirectories("*", SearchOption.AllDirectories))
                         {
                             // The parent must already be in AllBackupData; Single throws
                             // otherwise. Because GetDirectories lists parents before their
@@ -267,8 +266,8 @@ namespace SybeFen
                                 param.Add("Name", directory.Name);
                                 param.Add("Path", directory.FullName);
                                 param.Add("LastModifyDate", directory.LastWriteTime.ToString(CultureInfo.CurrentCulture));
-                                // 16 is the value of FileAttributes.Directory, sent as a number.
-                                param.Add("FileAttribute", 16.ToString());
+                                // FileAttributes.Directory is sent as its number.
+                                param.Add("FileAttribute", ((int)FileAttributes.Directory).ToString());
                                 param.Add("LastBackup", Helper.DateCultureInfoTr(DateTime.Now));
 
                                 // The callback replaces subData with the server's record and adds
@@ -291,8 +290,7 @@ namespace SybeFen
                                 await FtpConnection.CreateDirectory(subData.BackedupPath);
                                 // Only the files directly in this folder are listed. Nested
                                 // folders get their own turn in the outer loop.
-                                FileInfo[] subFiles = directory.GetFiles();
-                                foreach (var subFile in subFiles)
+                                foreach (var subFile in directory.GetFiles())
                                 {
                                     // A file can disappear between listing and processing, so it
                                     // is checked again here.
@@ -344,13 +342,13 @@ namespace SybeFen
                                             existsFile.IsDeleted = false;
                                             existsFile.CompletelyRemoved = false;
                                             existsFile.CompletelyRemovedDate = null;
-                                            existsFile.Icon = 3;
+                                            existsFile.Icon = (int)FileIcon.BackedUp;
                                             existsFile.FolderId = subData.Id;
 
                                             backupData.IsDeleted = false;
                                             backupData.CompletelyRemoved = false;
                                             backupData.CompletelyRemovedDate = null;
-                                            backupData.Icon = 0;
+                                            backupData.Icon = (int)Functions.Enums.IconIndex.Default;
                                             _refreshControl = false;
                                         });
                                     }
@@ -419,7 +417,7 @@ namespace SybeFen
                                                 else param.Add("isVsFile", false.ToString());
                                                 if (!isVsFile && fileData.IsBackedup)
                                                 {
-                                                    if (!CheckPeriodAsync(backupData.BackupPeriodId, fileData.LastBackup)) break;
+                                                    if (!CheckPeriod(backupData.BackupPeriodId, fileData.LastBackup)) break;
                                                 }
                                                 if (await FtpConnection.Upload(fileData.Path, fileData.BackedupPath ?? "", progress))
                                                 {
@@ -432,7 +430,7 @@ namespace SybeFen
                                                 break;
                                             case Functions.Enums.BackupTypes.Only:
                                                 param.Add("isVsFile", false.ToString());
-                                                if (fileData.IsBackedup && !CheckPeriodAsync(backupData.BackupPeriodId, fileData.LastBackup))
+                                                if (fileData.IsBackedup && !CheckPeriod(backupData.BackupPeriodId, fileData.LastBackup))
                                                 { }
                                                 else if (await FtpConnection.Upload(fileData.Path, fileData.BackedupPath ?? "", progress))
                                                 {
@@ -460,8 +458,7 @@ namespace SybeFen
 
                         // This pass handles only the files directly in the root folder. Subfolder
                         // files were handled above.
-                        FileInfo[] files = directoryInfo.GetFiles();
-                        foreach (var fileInfo in files)
+                        foreach (var fileInfo in directoryInfo.GetFiles())
                         {
                             if (!fileInfo.Exists)
                             {
@@ -506,13 +503,13 @@ namespace SybeFen
                                     existsFile.IsDeleted = false;
                                     existsFile.CompletelyRemoved = false;
                                     existsFile.CompletelyRemovedDate = null;
-                                    existsFile.Icon = 3;
+                                    existsFile.Icon = (int)FileIcon.BackedUp;
                                     existsFile.FolderId = backupData.Id;
 
                                     backupData.IsDeleted = false;
                                     backupData.CompletelyRemoved = false;
                                     backupData.CompletelyRemovedDate = null;
-                                    backupData.Icon = 0;
+                                    backupData.Icon = (int)Functions.Enums.IconIndex.Default;
                                     _refreshControl = false;
                                 });
                             }
@@ -576,7 +573,7 @@ namespace SybeFen
                                         // its LastBackup.
                                         if (!isVsFile && fileData.IsBackedup)
                                         {
-                                            if (!CheckPeriodAsync(backupData.BackupPeriodId, fileData.LastBackup)) break;
+                                            if (!CheckPeriod(backupData.BackupPeriodId, fileData.LastBackup)) break;
                                         }
                                         if (await FtpConnection.Upload(fileData.Path, fileData.BackedupPath ?? "", progress))
                                         {
@@ -589,7 +586,7 @@ namespace SybeFen
                                         break;
                                     case Functions.Enums.BackupTypes.Only:
                                         param.Add("isVsFile", false.ToString());
-                                        if (fileData.IsBackedup && !CheckPeriodAsync(backupData.BackupPeriodId, fileData.LastBackup))
+                                        if (fileData.IsBackedup && !CheckPeriod(backupData.BackupPeriodId, fileData.LastBackup))
                                         { }
                                         else if (await FtpConnection.Upload(fileData.Path, fileData.BackedupPath ?? "", progress))
                                         {
@@ -674,7 +671,7 @@ namespace SybeFen
 
                                     if (!isVsFile && backupData.IsBackedup)
                                     {
-                                        if (!CheckPeriodAsync(backupData.BackupPeriodId, backupData.LastBackup)) break;
+                                        if (!CheckPeriod(backupData.BackupPeriodId, backupData.LastBackup)) break;
                                     }
                                     if (await FtpConnection.Upload(backupData.Path, backupData.BackedupPath ?? "", progress))
                                     {
@@ -689,7 +686,7 @@ namespace SybeFen
                                     break;
                                 case Functions.Enums.BackupTypes.Only:
                                     param.Add("isVsFile", false.ToString());
-                                    if (backupData.IsBackedup && !CheckPeriodAsync(backupData.BackupPeriodId, backupData.LastBackup))
+                                    if (backupData.IsBackedup && !CheckPeriod(backupData.BackupPeriodId, backupData.LastBackup))
                                     { }
                                     else if (await FtpConnection.Upload(backupData.Path, backupData.BackedupPath ?? "", progress))
                                     {

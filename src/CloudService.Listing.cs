@@ -88,19 +88,19 @@ namespace SybeFen
 				lvCtxMenuItemAyar.Enabled = true;
 				lvCtxMenuItemBackup.Enabled = true;
 				
-				ListItemVerionsOperation(item, true);
+				ListItemVersionsOperation(item, true);
 			}
 			else
 			{
 				lvCtxMenuItemSil.Enabled = false;
 				lvCtxMenuItemAyar.Enabled = false;
 				lvCtxMenuItemBackup.Enabled = false;
-				ListItemVerionsOperation(item, false);
+				ListItemVersionsOperation(item, false);
 			}
 		}
 
 		
-		private void ListItemVerionsOperation(BaseData data, bool isRootFile)
+		private void ListItemVersionsOperation(BaseData data, bool isRootFile)
 		{
 			// Old entries are cleared first so versions from a previously selected item never stay
 			// in the submenu.
@@ -114,15 +114,15 @@ namespace SybeFen
 				{
 					// For a root item the row is read from the Backup table, yet the versions are
 					// matched by RootId with IsRootFile=1, while nested files match by FileId.
-					var subFile = _localSql.FetchSingle<SubFile>($"SELECT * FROM {TableNames.Backup} WHERE Id={data.Id} LIMIT 1");
+					var rootFile = _localSql.FetchSingle<SubFile>($"SELECT * FROM {TableNames.Backup} WHERE Id={data.Id} LIMIT 1");
 					
 					// Only moved versions (IsMoved=1) are listed; if none exist the Versioned item
 					// stays disabled, as set when the menu opened.
-					if (_localSql.CheckIfExists($"SELECT COUNT(*) FROM {TableNames.VersionedFileData} WHERE IsMoved=1 and IsRootFile=1 AND RootId={subFile.Id}"))
+					if (_localSql.CheckIfExists($"SELECT COUNT(*) FROM {TableNames.VersionedFileData} WHERE IsMoved=1 and IsRootFile=1 AND RootId={rootFile.Id}"))
 					{
 						lvCtxMenuItemVersioned.Enabled = true;
-						var deletedFiles = _localSql.ExecuteQueryAndFetchData<VersionedFileData>($"SELECT * FROM {TableNames.VersionedFileData} WHERE IsMoved=1 AND IsRootFile=1 AND RootId={subFile.Id}");
-						foreach (var toolStripMenuItem in deletedFiles.Select(versionedFileData => new ToolStripMenuItem
+						var versions = _localSql.ExecuteQueryAndFetchData<VersionedFileData>($"SELECT * FROM {TableNames.VersionedFileData} WHERE IsMoved=1 AND IsRootFile=1 AND RootId={rootFile.Id}");
+						foreach (var toolStripMenuItem in versions.Select(versionedFileData => new ToolStripMenuItem
 						         {
 							         Text = $"{versionedFileData.Name} - {versionedFileData.CreatedDate:g}",
 							         Image = imageListActions.Images["checked.png"],
@@ -130,13 +130,13 @@ namespace SybeFen
 							         Tag = versionedFileData
 						         }))
 						{
-							var subToolStripCtx = new ToolStripMenuItem
+							var downloadMenuItem = new ToolStripMenuItem
 							{
 								Text = "İndir",
 								Image = imageListActions.Images["download-new.png"]
 							};
-							subToolStripCtx.Click += VersionedSubItemOnClick;
-							toolStripMenuItem.DropDownItems.Add(subToolStripCtx);
+							downloadMenuItem.Click += VersionedSubItemOnClick;
+							toolStripMenuItem.DropDownItems.Add(downloadMenuItem);
 
 							lvCtxMenuItemVersioned.DropDownItems.Add(toolStripMenuItem);
 						}
@@ -150,8 +150,8 @@ namespace SybeFen
 					if (_localSql.CheckIfExists($"SELECT COUNT(*) FROM {TableNames.VersionedFileData} WHERE IsMoved=1 and FileId={subFile.Id}"))
 					{
 						lvCtxMenuItemVersioned.Enabled = true;
-						var deletedFiles = _localSql.ExecuteQueryAndFetchData<VersionedFileData>($"SELECT * FROM {TableNames.VersionedFileData} WHERE IsMoved=1 and FileId={subFile.Id}");
-						foreach (var toolStripMenuItem in deletedFiles.Select(versionedFileData => new ToolStripMenuItem
+						var versions = _localSql.ExecuteQueryAndFetchData<VersionedFileData>($"SELECT * FROM {TableNames.VersionedFileData} WHERE IsMoved=1 and FileId={subFile.Id}");
+						foreach (var toolStripMenuItem in versions.Select(versionedFileData => new ToolStripMenuItem
 						         {
 							         Text = $"{versionedFileData.Name} - {versionedFileData.CreatedDate:g}",
 							         Image = imageListActions.Images["checked.png"],
@@ -159,13 +159,13 @@ namespace SybeFen
 							         Tag = versionedFileData
 						         }))
 						{
-							var subToolStripCtx = new ToolStripMenuItem
+							var downloadMenuItem = new ToolStripMenuItem
 							{
 								Text = "İndir",
 								Image = imageListActions.Images["download-new.png"]
 							};
-							subToolStripCtx.Click += VersionedSubItemOnClick;
-							toolStripMenuItem.DropDownItems.Add(subToolStripCtx);
+							downloadMenuItem.Click += VersionedSubItemOnClick;
+							toolStripMenuItem.DropDownItems.Add(downloadMenuItem);
 
 							lvCtxMenuItemVersioned.DropDownItems.Add(toolStripMenuItem);
 						}
@@ -189,7 +189,7 @@ namespace SybeFen
 				var subFolders = _localSql.ExecuteQueryAndFetchData<Backup>($"SELECT * FROM {TableNames.Backup} WHERE UstId={folder.Id}");
 				
 				var subFiles = _localSql.ExecuteQueryAndFetchData<SubFile>($"SELECT * FROM {TableNames.SubFile} WHERE FolderId={folder.Id}");
-				_getFolderFileData = new { folders = subFolders, files = subFiles, status = true};
+				_folderFileData = new { folders = subFolders, files = subFiles, status = true};
 				// With history off (going back), the folder is not pushed again, so the back stack
 				// keeps shrinking.
 				if (history)
@@ -202,22 +202,22 @@ namespace SybeFen
 				var subFolders = _localSql.ExecuteQueryAndFetchData <Backup>($"SELECT * FROM {TableNames.Backup} WHERE UstId={folder.Id}");
 				
 				var subFiles = _localSql.ExecuteQueryAndFetchData<SubFile>($"SELECT * FROM {TableNames.SubFile} WHERE FolderId={folder.Id}");
-				_getFolderFileData = new { folders = subFolders, files = subFiles, status = true};
+				_folderFileData = new { folders = subFolders, files = subFiles, status = true};
 				if (history)
 					_backFolderPaths.Add(data);
 			}
 
 			
 			// status is always true here, so the first branch always runs.
-			if ((bool)((dynamic)_getFolderFileData).status)
+			if ((bool)((dynamic)_folderFileData).status)
 			{
 				tsBtnBack.Enabled = true;
-				GetFileData((dynamic)_getFolderFileData, history, !history);
+				GetFileData((dynamic)_folderFileData, history, !history);
 			}
 			else
 			{
 				tsBtnBack.Enabled = true;
-				GetFileData((dynamic)_getFolderFileData, history);
+				GetFileData((dynamic)_folderFileData, history);
 			}
 
 			lvCtxMenuItemYenile.Enabled = true;
@@ -229,9 +229,9 @@ namespace SybeFen
 		{
 			// The last entry is the folder being shown; it is read before it is removed so its
 			// parent can be looked up.
-			var getLastIndex = backPaths.Last();
+			var lastEntry = backPaths.Last();
 
-			var folder = _localSql.FetchSingle<Backup>($"SELECT * FROM {TableNames.Backup} WHERE Path='{EscapeSql(getLastIndex.Path)}' and Id={getLastIndex.Id} LIMIT 1");
+			var folder = _localSql.FetchSingle<Backup>($"SELECT * FROM {TableNames.Backup} WHERE Path='{EscapeSql(lastEntry.Path)}' and Id={lastEntry.Id} LIMIT 1");
 			backPaths.Remove(backPaths.Last());
 			
 			// UstId 0 marks a top-level folder: going back from it reloads the root backup list
@@ -319,20 +319,18 @@ END AS AnyDeletedFileExists;";
 
 			var subFolders = _localSql.ExecuteQueryAndFetchData<Backup>($"SELECT * FROM {TableNames.Backup} WHERE UstId={folder.Id}");
 			// In the trash view only subfolders whose subtree holds a deleted file are shown.
-			var subFolders2 = subFolders.Where(AnyDeletedFileInFolder).ToList();
+			var foldersWithDeletedFiles = subFolders.Where(AnyDeletedFileInFolder).ToList();
 			
 			var subFiles = _localSql.ExecuteQueryAndFetchData<SubFile>($"SELECT * FROM {TableNames.SubFile} WHERE FolderId={folder.Id}");
-			dynamic trashFolderFileData = new { folders = subFolders2, files = subFiles, status = true};
+			dynamic trashFolderFileData = new { folders = foldersWithDeletedFiles, files = subFiles, status = true};
 			
 			GetFileData(trashFolderFileData, false, !folderData.IsDeleted);
 		}
 
 		private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			var selectedTab = tabControl1.SelectedIndex;
-
 			// Each tab keeps its own back history; other tab indexes leave the button as it is.
-			tsBtnBack.Enabled = selectedTab switch
+			tsBtnBack.Enabled = tabControl1.SelectedIndex switch
 			{
 				0 => _backFolderPaths.Count != 0,
 				1 => _backTrashPaths.Count != 0,
@@ -346,25 +344,25 @@ END AS AnyDeletedFileExists;";
 		/// aksi halde zaten içinden geldiğimiz bütün datalar klasördür
 		/// </summary>
 		/// <param name="listItems"></param>
-		/// <param name="backPaths"></param>
+		/// <param name="hasBackPaths"></param>
 		/// <param name="listType">True is normalFile</param>
 		/// <returns></returns>
-		private List<DownloadData> IsFilesOrFolders(ListView.SelectedListViewItemCollection listItems, bool backPaths, bool listType = true)
+		private List<DownloadData> CollectDownloadData(ListView.SelectedListViewItemCollection listItems, bool hasBackPaths, bool listType = true)
 		{
-			var collBackupTrasher = new List<DownloadData>();
+			var downloads = new List<DownloadData>();
 			
-			foreach (ListViewItem items in listItems)
+			foreach (ListViewItem listViewItem in listItems)
 			{
 				// An item counts as archive only when the list is not the normal list, since only
 				// then can entries be files.
-				var isArchive = backPaths && ((BaseData)items.Tag).CheckArchive;
+				var isArchive = hasBackPaths && ((BaseData)listViewItem.Tag).CheckArchive;
 				
-				var item = (BaseData)items.Tag;
+				var item = (BaseData)listViewItem.Tag;
 				
-				collBackupTrasher.AddRange(FtpNowDownload(item.Id, isArchive, listType));
+				downloads.AddRange(FtpNowDownload(item.Id, isArchive, listType));
 			}
 
-			return collBackupTrasher;
+			return downloads;
 		}
 	}
 }

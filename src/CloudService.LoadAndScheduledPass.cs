@@ -89,7 +89,7 @@ namespace SybeFen
                     // _checkFiles is the total number of rows expected across the three fetches,
                     // e.g. 4 backups + 120 files + 30 versions gives 154.
                     _checkFiles = backupCount + fileCount + versionedFileCount;
-                    var function = Task.Run(async () =>
+                    var reloadTask = Task.Run(async () =>
                     {
                         await FetchDataAndSaveAsync<Backup>("GetDataBackup",
                             (o) => o.ToObject<Backup>(), backupCount);
@@ -104,7 +104,7 @@ namespace SybeFen
                     // Awaiting here keeps the buttons disabled and _isSubControl set until all
                     // three fetches finish, so the hourly job skips while the local database is
                     // being refilled.
-                    await Task.WhenAll(function);
+                    await Task.WhenAll(reloadTask);
 
                     _isSubControl = false;
                     _checkFiles = 0;
@@ -171,12 +171,12 @@ namespace SybeFen
         {
             try
             {
-                List<Backup> root = _localSql.ExecuteQueryAndFetchData<Backup>("SELECT * FROM Backup WHERE UstId=0 AND IsBackedup=1");
+                List<Backup> roots = _localSql.ExecuteQueryAndFetchData<Backup>("SELECT * FROM Backup WHERE UstId=0 AND IsBackedup=1");
                 using (AsyncFtpClient conn = new())
                 {
                     FtpConfig.ConfigureConnection(conn);
                     await conn.Connect(token);
-                    foreach (var backup in root)
+                    foreach (var backup in roots)
                     {
                         var newRemoteFolder = $"/{backup.Id}";
                         var newRemotePath = $"/{backup.Id}{backup.BackedupPath}";
@@ -218,8 +218,7 @@ namespace SybeFen
             if (settings.CheckAppUpdate.AddDays(1) < DateTime.Now)
             {
                 
-                var filesTempLocation = Path.GetTempPath();
-                var tempPath = Path.Combine(filesTempLocation, "Torneria");
+                var tempPath = Path.Combine(Path.GetTempPath(), "Torneria");
                 await Client.SendLogFile(Path.Combine(tempPath, "local.log"));
                 await Client.SendLogFile(Path.Combine(tempPath, "Program.log"));
 
@@ -318,8 +317,7 @@ namespace SybeFen
             var currentDate = DateTime.Now;
             
             string vsQuery = $"SELECT Id, RemotePath AS DeletePath, {(int)DeleteDataType.VersionFile} AS DeleteDataType FROM {nameof(VersionedFileData)} WHERE IsDeleted=1";
-            List<DeleteData> vsFiles = _localSql.ExecuteQueryAndFetchDataAnyType<DeleteData>(vsQuery);
-            delFiles.AddRange(vsFiles);
+            delFiles.AddRange(_localSql.ExecuteQueryAndFetchDataAnyType<DeleteData>(vsQuery));
             
             List<Backup> results = _localSql.ExecuteQueryAndFetchData<Backup>("SELECT * FROM Backup WHERE UstId=0 AND IsBackedup=1");
 

@@ -176,7 +176,7 @@ namespace SybeFen
                         {
                             existentBackup.IsDeleted = false;
                             existentBackup.CompletelyRemoved = false;
-                            existentBackup.Icon = 0;
+                            existentBackup.Icon = (int)Enums.IconIndex.Default;
                             existentBackup.DeletionDate = null;
                             existentBackup.CompletelyRemovedDate = null;
                         }
@@ -190,13 +190,11 @@ namespace SybeFen
                         {
                             var subPath = Path.GetDirectoryName(oldRootFile.Path);
 
-                            var newPath = backup.Path;
-
                             // Turns the file's folder into a path relative to the root with
                             // forward slashes. Example: root "C:\Data" and folder "C:\Data\A\B"
                             // give "A/B". A file directly in the root gives "", and the remote
                             // path is then the root's own.
-                            string relativePath = subPath.Substring(newPath.Length).Replace("\\", "/");
+                            string relativePath = subPath.Substring(backup.Path.Length).Replace("\\", "/");
                             if (relativePath.StartsWith("/"))
                             {
                                 relativePath = relativePath.Substring(1);
@@ -209,8 +207,8 @@ namespace SybeFen
 
                             string newRemotePath = relativePath == "" ? backup.BackedupPath : backup.BackedupPath + "/" + relativePath;
 
-                            var vsFolders = _localSql.ExecuteQueryAndFetchData<VersionedFileData>($"SELECT * FROM {nameof(VersionedFileData)} WHERE FileId={oldRootFile.Id} AND IsRootFile=0");
-                            foreach (var vsFile in vsFolders)
+                            var movedFileVersions = _localSql.ExecuteQueryAndFetchData<VersionedFileData>($"SELECT * FROM {nameof(VersionedFileData)} WHERE FileId={oldRootFile.Id} AND IsRootFile=0");
+                            foreach (var vsFile in movedFileVersions)
                             {
                                 var extension = Path.GetExtension(vsFile.Name);
                                 vsFile.RootId = backup.Id;
@@ -506,7 +504,7 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
         /// </summary>
         private List<Models.Backup> NewBackupData(string[] directories, Models.Backup rootDirectory)
         {
-            var newBackups = directories.Select(dir => new
+            return directories.Select(dir => new
             {
                 dir,
                 relativePath = "/" + rootDirectory.Name + dir.Substring(rootDirectory.Path.Length).Replace('\\', '/'),
@@ -523,10 +521,8 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
                 FileAttribute = FileAttributes.Directory,
                 IsBackedup = false,
                 LastModifyDate = Helper.RoundMilliSecond(b.info.LastWriteTime),
-                Icon = 0
+                Icon = (int)Enums.IconIndex.Default
             }).ToList();
-
-            return newBackups;
         }
 
         private async Task<List<SubFile>> NewFileData(string[] files, Models.Backup rootDirectory)
@@ -554,9 +550,8 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
             {
                 var f = new FileInfo(file);
                 string relativePath = "/" + rootDirectory.Name + file.Substring(rootDirectory.Path.Length).Replace('\\', '/');
-                string oControl = Path.GetDirectoryName(f.FullName);
                 // If a file's folder has no Backup row, TryGetValue leaves folderId at 0.
-                directoryMap.TryGetValue(oControl, out var folderId);
+                directoryMap.TryGetValue(Path.GetDirectoryName(f.FullName), out var folderId);
 
                 return new SubFile()
                 {
@@ -591,7 +586,7 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
 
             foreach (var backup in results)
             {
-                ListViewItem folderItem = new ListViewItem
+                ListViewItem trashItem = new ListViewItem
                 {
                     Text = backup.Name,
                     ToolTipText = backup.Path,
@@ -599,7 +594,7 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
                     Tag = backup
                 };
 
-                ListViewItem folderItem1 = new ListViewItem
+                ListViewItem folderItem = new ListViewItem
                 {
                     Text = backup.Name,
                     ToolTipText = backup.Path,
@@ -616,16 +611,16 @@ SELECT b.* FROM FolderTree b LEFT JOIN {tempTableName} t ON t.Path = b.Path WHER
                     // of the two lists, chosen by its own IsDeleted flag.
                     if (exist)
                     {
-                        listViewFolderTrash.Items.Add(folderItem);
+                        listViewFolderTrash.Items.Add(trashItem);
                         if (!backup.IsDeleted)
-                            listViewFolders.Items.Add(folderItem1);
+                            listViewFolders.Items.Add(folderItem);
                     }
                     else
                     {
                         if (!backup.IsDeleted)
-                            listViewFolders.Items.Add(folderItem1);
+                            listViewFolders.Items.Add(folderItem);
                         else
-                            listViewFolderTrash.Items.Add(folderItem);
+                            listViewFolderTrash.Items.Add(trashItem);
                     }
                 }
                 catch (Exception)

@@ -53,21 +53,20 @@ namespace SybeFen
                 // The payload must be an object whose "data" member is a JSON array; any other
                 // shape throws and is logged instead of propagating, so a bad batch never stops
                 // the caller.
-                var dt = ((JArray)((dynamic)o)["data"]).ToObject<List<T>>();
+                var records = ((JArray)((dynamic)o)["data"]).ToObject<List<T>>();
                 // An empty or missing array writes nothing and leaves the checked-file counter
                 // unchanged.
-                if (dt != null && dt.Any())
+                if (records != null && records.Any())
                 {
-                    _localSql.InsertOrUpdateData(dt);
+                    _localSql.InsertOrUpdateData(records);
                     // The counter grows by the number of records written in this batch, e.g. a
                     // 40-item array adds 40.
-                    _checkedFiles += dt.Count;
+                    _checkedFiles += records.Count;
                 }
             }
             catch (Exception e)
             {
-                string err = Helper.GetExceptionInner(e);
-                Client.SetLog(Enums.LogType.Error, "Veri eklemede hata olustu! (" + err + ")", true);
+                Client.SetLog(Enums.LogType.Error, "Veri eklemede hata olustu! (" + Helper.GetExceptionInner(e) + ")", true);
             }
         }
         #endregion
@@ -156,28 +155,28 @@ namespace SybeFen
         /// </summary>
         private async Task<int> DownloadFilesFromFtp(List<DownloadData> items, FtpLocalExists ftpLocalExists, CancellationToken token)
         {
-            int fCount = 0;
+            int downloadedCount = 0;
             // Tek bir FTP istemcisi oluştur
             using (var ftp = new AsyncFtpClient())
             {
                 Functions.Ftp.FtpConfig.ConfigureConnection(ftp);
                 await ftp.Connect(token);
 
-                foreach (var backup in items)
+                foreach (var item in items)
                 {
                     // Outside the default download folder an existing file is left as is and
                     // counted as checked; inside it, the download always runs and the overwrite
                     // behaviour is left to the FtpLocalExists setting.
-                    if (!backup.FolderPath.StartsWith(_defaultDownloadPath))
+                    if (!item.FolderPath.StartsWith(_defaultDownloadPath))
                     {
-                        if (File.Exists(backup.SavePath))
+                        if (File.Exists(item.SavePath))
                         {
                             _checkedFiles++;
                             continue;
                         }
                     }
-                    if (!Directory.Exists(backup.FolderPath))
-                        Directory.CreateDirectory(backup.FolderPath);
+                    if (!Directory.Exists(item.FolderPath))
+                        Directory.CreateDirectory(item.FolderPath);
 
                     var progressHandler = new Progress<FtpProgress>(p =>
                     {
@@ -194,7 +193,7 @@ namespace SybeFen
                             lblproc1.Invoke(new MethodInvoker(() => lblproc1.Text = $"{p.RemotePath} --> {p.LocalPath}"));
                             // The size shown comes from the item's stored size, not from the
                             // transfer progress.
-                            lblproc2.Invoke(new MethodInvoker(() => lblproc2.Text = $"{Helper.FormatBytes(backup.Size)} - {p.TransferSpeedToString()} - {p.ETA}"));
+                            lblproc2.Invoke(new MethodInvoker(() => lblproc2.Text = $"{Helper.FormatBytes(item.Size)} - {p.TransferSpeedToString()} - {p.ETA}"));
                             // The percentage is truncated to an int before it is set on the
                             // progress bar; an unknown progress (-1) shows as 0.
                             this.BeginInvoke(new Action<int>(value => progressFtpBackup.Value = value), Math.Max((int)p.Progress, 0));
@@ -202,12 +201,12 @@ namespace SybeFen
                     });
 
                     // Dosyayı indir
-                    bool t = await FtpConnection.Download(backup.SavePath ?? "", backup.RemotePath, progressHandler, ftp, ftpLocalExists, token);
-                    if (t) fCount++;
+                    bool downloaded = await FtpConnection.Download(item.SavePath ?? "", item.RemotePath, progressHandler, ftp, ftpLocalExists, token);
+                    if (downloaded) downloadedCount++;
                     _checkedFiles++;
                 }
             }
-            return fCount;
+            return downloadedCount;
         }
         #endregion
 

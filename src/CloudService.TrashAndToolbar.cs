@@ -32,8 +32,7 @@ namespace SybeFen
             {
                 lock (fileWatcherLock)
                 {
-                    FileSystemWatcher fileSystemWatcher = (FileSystemWatcher)sender;
-                    var mainPath = fileSystemWatcher.Path;
+                    var mainPath = ((FileSystemWatcher)sender).Path;
                     var rootBackup = AllBackupData.Single(i => i.Path == mainPath);
 
                     if (Directory.Exists(e.FullPath))
@@ -59,7 +58,7 @@ namespace SybeFen
                                 subFolder.IsDeleted = false;
                                 subFolder.CompletelyRemoved = false;
                                 subFolder.CompletelyRemovedDate = null;
-                                subFolder.Icon = 0;
+                                subFolder.Icon = (int)IconIndex.Default;
                             }
                         }
                         catch (Exception exception)
@@ -84,7 +83,7 @@ namespace SybeFen
                                 param.Add("folderId", parentFolder.Id.ToString());
 
                                 param.Add("LastBackup", Helper.DateCultureInfoTr(DateTime.Now));
-                                var parent = Client.ServerReq("FileExists", ParamHelper.ToFormUrlEncodedContent(param), res => { }).Result;
+                                var requestSuccess = Client.ServerReq("FileExists", ParamHelper.ToFormUrlEncodedContent(param), res => { }).Result;
                             }
                             else
                             {
@@ -100,7 +99,7 @@ namespace SybeFen
                                 subFile.Icon = (int)FileIcon.BackedUp;
                                 Backup parentFolder = AllBackupData.Single(i => i.Path.Equals(fileInfo.DirectoryName));
                                 
-                                var parent = Client.ServerReq("FileExists", subFile.ToParamEncode(), res => { }).Result;
+                                var requestSuccess = Client.ServerReq("FileExists", subFile.ToParamEncode(), res => { }).Result;
                             }
                         }
                         catch (Exception exception) { Client.SetLog(LogType.Error, $"Dosya Islemede Hata: {exception.Message}"); return; }
@@ -119,8 +118,7 @@ namespace SybeFen
         [Obsolete("Function is deprecated", true)]
         private void FileWatcherOnRenamed(object sender, RenamedEventArgs e)
         {
-            FileSystemWatcher fileSystemWatcher = (FileSystemWatcher)sender;
-            var mainPath = fileSystemWatcher.Path;
+            var mainPath = ((FileSystemWatcher)sender).Path;
             var watchedBackup = AllBackupData.Single(backup => backup.Path == mainPath);
             if (Directory.Exists(e.FullPath))
             {
@@ -215,7 +213,7 @@ namespace SybeFen
             // Walks the folder and all its descendants through UstId, then joins their files; the
             // WHERE on d columns turns the LEFT JOIN into an inner one, so folders without files
             // produce no rows.
-            var query = $@"WITH RecursiveFolders AS (
+            var deletedFilesQuery = $@"WITH RecursiveFolders AS (
     SELECT * FROM {nameof(Backup)} WHERE Id = {folder.Id}
 
     UNION ALL
@@ -233,7 +231,7 @@ ORDER BY f.Id DESC;";
             // Starts from the direct children, so the selected folder itself is never in this
             // result; the UstId != Id guard stops a row that points to itself from looping
             // forever.
-            var query2 = $@"WITH RECURSIVE FolderTree AS (
+            var deletedFoldersQuery = $@"WITH RECURSIVE FolderTree AS (
 SELECT
     b.*
 FROM
@@ -255,9 +253,9 @@ WHERE
 SELECT * FROM FolderTree WHERE IsDeleted=1 ORDER BY Id DESC";
 
             // Both queries run synchronously on the caller's thread, which here is the UI thread.
-            var deletedFolders = _localSql.ExecuteQueryAndFetchData<Backup>(query2);
+            var deletedFolders = _localSql.ExecuteQueryAndFetchData<Backup>(deletedFoldersQuery);
 
-            var deletedFiles = _localSql.ExecuteQueryAndFetchData<SubFile>(query);
+            var deletedFiles = _localSql.ExecuteQueryAndFetchData<SubFile>(deletedFilesQuery);
             foreach (SubFile file in deletedFiles)
             {
                 file.CompletelyRemoved = true;
@@ -290,10 +288,10 @@ SELECT * FROM FolderTree WHERE IsDeleted=1 ORDER BY Id DESC";
                                 // Archive mode only applies while the user has navigated into the
                                 // trash (the back stack is non-empty); at the top level every item
                                 // is treated as a folder row.
-                                bool isBackup = _backTrashPaths.Any() && ((BaseData)item.Tag).CheckArchive;
+                                bool isArchive = _backTrashPaths.Any() && ((BaseData)item.Tag).CheckArchive;
                                 BaseData data = (BaseData)item.Tag;
 
-                                var restoreData = await RestoreBackup(data.Id, isBackup);
+                                var restoreData = await RestoreBackup(data.Id, isArchive);
                                 
                                 // Skip keeps any local copy that already exists, matching the
                                 // warning shown to the user.
@@ -323,13 +321,13 @@ SELECT * FROM FolderTree WHERE IsDeleted=1 ORDER BY Id DESC";
         }
 
         /// <summary>
-        /// When isBackupData is true nothing is restored and an empty list comes back, so the
+        /// When isArchive is true nothing is restored and an empty list comes back, so the
         /// caller downloads nothing.
         /// </summary>
-        private async Task<List<DownloadData>> RestoreBackup(int id, bool isBackupData)
+        private async Task<List<DownloadData>> RestoreBackup(int id, bool isArchive)
         {
             var restoreData = new List<DownloadData>();
-            if (!isBackupData)
+            if (!isArchive)
             {
                 // Throws if no row has this id; the caller catches it per item so the other
                 // selected items still run.
@@ -420,13 +418,13 @@ ORDER BY f.Id ASC;";
             {
                 try
                 {
-                    bool isBackup = _backTrashPaths.Any() && ((BaseData)item.Tag).CheckArchive;
+                    bool isArchive = _backTrashPaths.Any() && ((BaseData)item.Tag).CheckArchive;
                     BaseData data = (BaseData)item.Tag;
 
                     //Önce ortak konuma indir.
-                    await FtpDownload(FtpNowDownload(data.Id, isBackup, true).ToList());
+                    await FtpDownload(FtpNowDownload(data.Id, isArchive, true).ToList());
                     //Geri yükle
-                    var restoreData = await RestoreBackup(data.Id, isBackup);
+                    var restoreData = await RestoreBackup(data.Id, isArchive);
                     await FtpDownload(restoreData, FtpLocalExists.Skip);
                 }
                 catch (Exception exception)
@@ -439,10 +437,10 @@ ORDER BY f.Id ASC;";
         /// <summary>
         /// whichType is not read here; the result always targets _defaultDownloadPath.
         /// </summary>
-        private IEnumerable<DownloadData> FtpNowDownload(int id, bool isBackupData, bool whichType)
+        private IEnumerable<DownloadData> FtpNowDownload(int id, bool isArchive, bool whichType)
         {
             List<DownloadData> datas = new List<DownloadData>();
-            if (!isBackupData)
+            if (!isArchive)
             {
 
                 Backup backup = _localSql.FetchSingle<Backup>($"SELECT * FROM {nameof(Backup)} WHERE Id={id} LIMIT 1");
@@ -482,17 +480,14 @@ WHERE d.IsBackedup = 1
 ORDER BY f.Id ASC;";
 
 
-                    var files = _localSql.ExecuteQueryAndFetchDataAnyType<DownloadData>(query);
-                    datas.AddRange(files);
+                    datas.AddRange(_localSql.ExecuteQueryAndFetchDataAnyType<DownloadData>(query));
                 }
             }
             else
             {
                 // In archive mode the id is a SubFile id, not a Backup id.
-                string sqlText = $"SELECT * FROM {nameof(SubFile)} WHERE Id={id} LIMIT 1";
-                SubFile subFile = _localSql.FetchSingle<SubFile>(sqlText);
-                string sqlText2 = $"SELECT * FROM {nameof(Backup)} WHERE Id={subFile.FolderId} LIMIT 1";
-                Backup folder = _localSql.FetchSingle<Backup>(sqlText2);
+                SubFile subFile = _localSql.FetchSingle<SubFile>($"SELECT * FROM {nameof(SubFile)} WHERE Id={id} LIMIT 1");
+                Backup folder = _localSql.FetchSingle<Backup>($"SELECT * FROM {nameof(Backup)} WHERE Id={subFile.FolderId} LIMIT 1");
                 datas.Add(new DownloadData
                 {
                     FolderPath = _defaultDownloadPath + folder.BackedupPath,
@@ -507,7 +502,7 @@ ORDER BY f.Id ASC;";
         private async void trashBtnDownload_Click(object sender, EventArgs e)
         {
             if (listViewFolderTrash.SelectedItems.Count > 0)
-                await FtpDownload(IsFilesOrFolders(listViewFolderTrash.SelectedItems, _backTrashPaths.Any(), true));
+                await FtpDownload(CollectDownloadData(listViewFolderTrash.SelectedItems, _backTrashPaths.Any(), true));
         }
 
         #region EventFunctions
@@ -567,8 +562,7 @@ ORDER BY f.Id ASC;";
 
         private void ctxMenuGeneralSettings_Click(object sender, EventArgs e)
         {
-            GeneralSettings generalSettings = new GeneralSettings();
-            generalSettings.ShowDialog();
+            new GeneralSettings().ShowDialog();
         }
 
         private void ctxMenuLogout_Click(object sender, EventArgs e)
@@ -576,15 +570,14 @@ ORDER BY f.Id ASC;";
             Login.IsLogin = false;
             // OpenSubKey returns null when the key is absent, and DeleteValue throws when the
             // value is absent, so logout expects a stored token.
-            using (RegistryKey item = Registry.CurrentUser.OpenSubKey("Software\\CloudService\\", true))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\CloudService\\", true))
             {
-                item.DeleteValue("Token");
+                key.DeleteValue("Token");
                 AuthData.Token = null;
 
                 _isLogin = false;
                 Close();
-                var lf = new Login { Icon = Icon };
-                lf.Show();
+                new Login { Icon = Icon }.Show();
                 // The main form is disabled, not disposed, after Close so the new login window
                 // owns the interaction.
                 Enabled = false;

@@ -78,8 +78,8 @@ namespace SybeFen
             // Strips the last backslash segment to get the parent folder path, e.g. C:\Data\New
             // becomes C:\Data. Replace removes every occurrence of that segment, not only the last
             // one.
-            string mainPath = watcher.subFolder.Path.Replace(watcher.subFolder.Path.Substring(watcher.subFolder.Path.LastIndexOf(@"\")), "");
-            Backup parent = AllBackupData.Where(backup => backup.Path == mainPath).FirstOrDefault();
+            string parentPath = watcher.subFolder.Path.Replace(watcher.subFolder.Path.Substring(watcher.subFolder.Path.LastIndexOf(@"\")), "");
+            Backup parent = AllBackupData.Where(backup => backup.Path == parentPath).FirstOrDefault();
 
             Backup subFolder = ((JObject)o.data).ToObject<Backup>();
             AllBackupData.Add(subFolder);
@@ -93,13 +93,13 @@ namespace SybeFen
                     subFolder.IsDeleted = false;
                     subFolder.CompletelyRemoved = false;
                     subFolder.CompletelyRemovedDate = null;
-                    subFolder.Icon = 0;
+                    subFolder.Icon = (int)IconIndex.Default;
                     subFolder.LastBackup = DateTime.Now;
                 }
             }
         }
 
-        private async void createdsubFiler(object sender, FileSystemEventArgs e, IOHelper watcher, BackupTypes backupTypes, dynamic o)
+        private async void createdSubFile(object sender, FileSystemEventArgs e, IOHelper watcher, BackupTypes backupTypes, dynamic o)
         {
             watcher.subFile = ((JObject)o.file).ToObject<SubFile>();
             // The parent directory is created first so the upload has a target folder.

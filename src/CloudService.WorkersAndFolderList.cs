@@ -66,9 +66,7 @@ public partial class CloudService : Form
                     // filter such as "*.txt" for ".txt".
                     if (item.BackupWithExtension == BackupWithExtension.SelectedExtension)
                     {
-                        var getExtensions = item.GetExtensions();
-
-                        foreach (var extension in getExtensions)
+                        foreach (var extension in item.GetExtensions())
                             CreateWatcherForFolder(item.Path, "*" + extension);
 
                         await ControlBackupWithExtension(item);
@@ -201,7 +199,7 @@ public partial class CloudService : Form
                                     findSubFolder.IsDeleted = false;
                                     findSubFolder.CompletelyRemoved = false;
                                     findSubFolder.CompletelyRemovedDate = null;
-                                    findSubFolder.Icon = 0;
+                                    findSubFolder.Icon = (int)IconIndex.Default;
                                     _refreshControl = false;
                                 });
                             }
@@ -312,7 +310,7 @@ public partial class CloudService : Form
                             item.IsDeleted = false;
                             item.CompletelyRemoved = false;
                             item.CompletelyRemovedDate = null;
-                            item.Icon = 0;
+                            item.Icon = (int)IconIndex.Default;
                             _refreshControl = false;
                         });
                     }

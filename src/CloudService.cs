@@ -36,7 +36,7 @@ namespace SybeFen
         private readonly List<BaseData> _backTrashPaths = new List<BaseData>();
         private bool _isLogin;
         private List<Watcher> LocalWatchers = new List<Watcher>();
-        private object _getFolderFileData;
+        private object _folderFileData;
         private bool _isBackupWork;
         private bool _isSubControl;
         private DateTime _subFileWorkTime;
@@ -191,7 +191,7 @@ namespace SybeFen
                     // Only a reply that parses as a boolean and is true counts as confirmation.
                     // Any other reply leaves the files in WaitingDeleted for the next five-minute
                     // pass.
-                    var isConfirmedDeleted = (await Client.ServerReq("UnMarkDeleteFileConfirm", files)).TryParseBool(out var b2) && b2;
+                    var isConfirmedDeleted = (await Client.ServerReq("UnMarkDeleteFileConfirm", files)).TryParseBool(out var confirmed) && confirmed;
                     if (isConfirmedDeleted)
                     {
                         _localSql.UpdateFileStatuses(files.Select(_ => _.Id).ToList(), FileStatus.Last, true);
@@ -217,7 +217,7 @@ namespace SybeFen
 
                     // As with the delete confirmation, statuses change only on an explicit true.
                     // Otherwise the same Backuped files are sent again next pass.
-                    var isFileServerless = (await Client.ServerReq("CheckFilesServerless", files)).TryParseBool(out var b) && b;
+                    var isFileServerless = (await Client.ServerReq("CheckFilesServerless", files)).TryParseBool(out var accepted) && accepted;
                     if (isFileServerless)
                     {
                         _localSql.UpdateFileStatuses(files.Select(_ => _.Id).ToList(), FileStatus.Last, true);
@@ -350,15 +350,14 @@ namespace SybeFen
             await Client.ServerReq("GetUserSettings", null, (data) =>
             {
                 // A false status leaves _defaultDownloadPath unset and the window visible.
-                var getResult = (bool)data.status;
-                if (!getResult)
+                if (!(bool)data.status)
                     return;
 
                 _defaultDownloadPath = data.data.DefaultDownloadPath;
-                var rControl = (bool)data.data.IsRemoteControl;
+                var isRemoteControl = (bool)data.data.IsRemoteControl;
 
                 // Only when remote control is enabled does the form start minimized and hidden.
-                if (!rControl)
+                if (!isRemoteControl)
                     return;
 
                 WindowState = FormWindowState.Minimized;
@@ -414,8 +413,7 @@ namespace SybeFen
                         var param = new NameValueCollection { { "skip", skip.ToString() } };
                         var requestSuccess = await Client.ServerReq(endpoint, param.ToFormUrlEncodedContent(), (data) =>
                         {
-                            var t = ((JArray)data["backup"]).ToObject<List<T>>();
-                            collection.AddRange(t);
+                            collection.AddRange(((JArray)data["backup"]).ToObject<List<T>>());
                         });
                         // A request that returns false is retried like an exception.
                         if (requestSuccess) { success = true; }
@@ -450,10 +448,10 @@ namespace SybeFen
                         var param = new NameValueCollection { { "skip", skip.ToString() } };
                         var requestSuccess = await Client.ServerReq(endpoint, param.ToFormUrlEncodedContent(), (data) =>
                         {
-                            var t = ((JArray)data["backup"]).Select(obj => converter((JObject)obj)).ToList();
+                            var items = ((JArray)data["backup"]).Select(obj => converter((JObject)obj)).ToList();
                             // Runs once per page, inside the response callback. It only runs when
                             // the server answers with data.
-                            _localSql.RemoveAllAndInsert(t);
+                            _localSql.RemoveAllAndInsert(items);
                         });
                         // A request that returns false is treated like an exception: same doubling
                         // wait, same page retried.
